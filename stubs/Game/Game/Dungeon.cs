@@ -1,0 +1,1 @@
+namespace DunGen { public class Dungeon { } }

@@ -1,0 +1,34 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Dissonance;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.HighDefinition;
+using UnityEngine.EventSystems;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.UI;
+using Unity.Netcode;
+using GameNetcodeStuff;
+using NAudio.Wave;
+using BepInEx;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using Dissonance.Audio.Capture;
+public partial class MouthDogAI : EnemyAI
+{
+    public float AITimer;
+    public DeadBodyInfo carryingBody;
+    [MethodImpl(MethodImplOptions.NoInlining)] public void EndLungeServerRpc() { }
+    [MethodImpl(MethodImplOptions.NoInlining)] public void EnterLunge() { }
+    public bool hasEnteredChaseModeFully;
+    public bool inKillAnimation;
+    public bool inLunge;
+    public float lungeCooldown;
+    [MethodImpl(MethodImplOptions.NoInlining)] public void StopKillAnimationServerRpc() { }
+    public int suspicionLevel;
+}

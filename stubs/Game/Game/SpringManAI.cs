@@ -1,0 +1,31 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Dissonance;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.HighDefinition;
+using UnityEngine.EventSystems;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.UI;
+using Unity.Netcode;
+using GameNetcodeStuff;
+using NAudio.Wave;
+using BepInEx;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using Dissonance.Audio.Capture;
+public partial class SpringManAI : EnemyAI
+{
+    public Coroutine offMeshLinkCoroutine;
+    public float onCooldownPhase;
+    [MethodImpl(MethodImplOptions.NoInlining)] public void SetCoilheadOnCooldownClientRpc(bool setTrue) { }
+    [MethodImpl(MethodImplOptions.NoInlining)] public void SetCoilheadOnCooldownServerRpc(bool setTrue) { }
+    public bool setOnCooldown;
+    [MethodImpl(MethodImplOptions.NoInlining)] public void StopOffMeshLinkMovement() { }
+    public bool stoppingMovement;
+}

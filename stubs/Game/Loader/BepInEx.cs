@@ -1,0 +1,41 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Dissonance;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.HighDefinition;
+using UnityEngine.EventSystems;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.UI;
+using Unity.Netcode;
+using GameNetcodeStuff;
+using NAudio.Wave;
+using BepInEx;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using Dissonance.Audio.Capture;
+namespace BepInEx
+{
+public partial class BaseUnityPlugin : MonoBehaviour
+{
+    public ConfigFile Config { get; set; }
+    public ManualLogSource Logger { get; set; }
+}
+
+public partial class BepInPlugin : System.Attribute
+{
+    public BepInPlugin(string GUID, string Name, string Version) { }
+    public Version Version { get; set; }
+}
+
+public partial class PluginInfo
+{
+    public BepInPlugin Metadata { get; set; }
+}
+
+}
