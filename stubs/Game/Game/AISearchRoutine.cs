@@ -1,24 +1,4 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+// Stand-in for the game's AISearchRoutine, an enemy's search of the level: whether it is running.
 public partial class AISearchRoutine
 {
     public bool inProgress;

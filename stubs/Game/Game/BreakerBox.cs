@@ -1,24 +1,5 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
+// Stand-in for the game's BreakerBox, the facility's power switches (on one moon only, Experimentation).
 using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
 public partial class BreakerBox : NetworkBehaviour
 {
 }

@@ -1,24 +1,14 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
+// Stand-in for the game's ButlerBeesEnemyAI (the Mask Hornets): a swarm that chases the nearest player.
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+
 public partial class ButlerBeesEnemyAI : EnemyAI
 {
+    [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
+    {
+        base.DoAIInterval();
+        var p = EnemiesA.Nearest(transform.position, 60f);
+        targetPlayer = p;
+        if (p != null) EnemiesA.Go(this, p.transform.position);
+    }
 }

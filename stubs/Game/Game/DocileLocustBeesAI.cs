@@ -1,24 +1,15 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
+// Stand-in for the game's DocileLocustBeesAI (the Roaming Locusts): state 0 roaming, 1 scattered (a player within
+// 6 m).
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+
 public partial class DocileLocustBeesAI : EnemyAI
 {
+    [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
+    {
+        base.DoAIInterval();
+        int s = EnemiesA.Nearest(transform.position, 6f) != null ? 1 : 0;
+        if (s != currentBehaviourStateIndex) SwitchToBehaviourState(s);
+        if (s == 0) EnemiesA.Go(this, transform.position + transform.right * 5f);
+    }
 }

@@ -1,27 +1,34 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
+// Stand-in for the game's DoorLock, a facility door: shut doors block with their collider, locked ones
+// don't open until unlocked. Players open and shut it (OpenOrCloseDoor, through its AnimatedObjectTrigger),
+// enemies only open it (OpenDoorAsEnemyServerRpc).
 using System.Runtime.CompilerServices;
-using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
 using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
-public partial class DoorLock : NetworkBehaviour
+using UnityEngine;
+
+public partial class DoorLock : Unity.Netcode.NetworkBehaviour
 {
     public bool isDoorOpened;
     public bool isLocked;
-    [MethodImpl(MethodImplOptions.NoInlining)] public void OpenDoorAsEnemyServerRpc() { }
+
+    public void OpenOrCloseDoor(PlayerControllerB playerWhoTriggered)
+    {
+        if (isLocked) return;
+        AnimatedObjectTrigger t = GetComponent<AnimatedObjectTrigger>();
+        if (t != null) t.TriggerAnimation(playerWhoTriggered);
+        else SetOpen(!isDoorOpened);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void OpenDoorAsEnemyServerRpc()
+    {
+        if (!isLocked) SetOpen(true);
+    }
+
+    public void UnlockDoor() { isLocked = false; }
+
+    public void SetOpen(bool open)
+    {
+        isDoorOpened = open;
+        foreach (BoxCollider c in GetComponents<BoxCollider>()) if (!c.isTrigger) c.enabled = !open;
+    }
 }

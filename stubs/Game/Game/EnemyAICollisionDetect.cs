@@ -1,25 +1,16 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
+// Stand-in for the game's EnemyAICollisionDetect, the trigger collider of an enemy: each frame a player's
+// collider touching it is handed to the enemy's OnCollideWithPlayer.
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+
 public partial class EnemyAICollisionDetect : MonoBehaviour
 {
     public EnemyAI mainScript;
+    public float radius = 1f;
+
+    private void Update()
+    {
+        if (mainScript == null || mainScript.isEnemyDead) return;
+        foreach (Collider c in Physics.OverlapSphere(transform.position + Vector3.up, radius, 1 << 3, QueryTriggerInteraction.Collide))
+            mainScript.OnCollideWithPlayer(c);
+    }
 }

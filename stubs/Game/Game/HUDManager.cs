@@ -1,28 +1,23 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
+// Stand-in for the game's HUDManager: hides or shows the HUD and says whether the local player may scan.
 using System.Runtime.CompilerServices;
-using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
 using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
-public partial class HUDManager : NetworkBehaviour
+using UnityEngine;
+
+public partial class HUDManager : Unity.Netcode.NetworkBehaviour
 {
-    [MethodImpl(MethodImplOptions.NoInlining)] public void HideHUD(bool hide) { }
     public float holdButtonToEndGameEarlyHoldTime;
     public bool hudHidden;
     public static HUDManager Instance;
+
+    private void Awake() { Instance = this; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void HideHUD(bool hide) { hudHidden = hide; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public bool CanPlayerScan()
+    {
+        PlayerControllerB p = GameNetworkManager.Instance != null ? GameNetworkManager.Instance.localPlayerController : null;
+        return p != null && !p.isPlayerDead && !p.inSpecialInteractAnimation && !p.inTerminalMenu;
+    }
 }

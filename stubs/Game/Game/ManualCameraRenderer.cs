@@ -1,25 +1,7 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
+// Stand-in for the game's ManualCameraRenderer, the ship's map screen: the camera it draws from, high above the moon.
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
-public partial class ManualCameraRenderer : NetworkBehaviour
+
+public partial class ManualCameraRenderer : Unity.Netcode.NetworkBehaviour
 {
     public Camera mapCamera;
 }

@@ -1,29 +1,20 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using UnityEngine;
-using UnityEngine.AI;
+// Stand-in for the game's generated PlayerActions wrapper: its Movement map reads the actions of
+// IngamePlayerSettings' PlayerInput (the game's own player actions).
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+
 public partial class PlayerActions
 {
-    public MovementActions Movement { get; set; }
+    public InputActionAsset asset;
+
+    public PlayerActions(InputActionAsset actions) { asset = actions; }
+
+    public MovementActions Movement => new MovementActions(this);
+
     public struct MovementActions
     {
-        public InputAction Look { get { return default; } set { } }
+        private readonly PlayerActions wrapper;
+        public MovementActions(PlayerActions wrapper) { this.wrapper = wrapper; }
+        public InputAction Look => wrapper.asset.FindAction("Look");
+        public InputAction Move => wrapper.asset.FindAction("Move");
     }
 }

@@ -1,24 +1,10 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
+// Stand-in for the game's SandSpiderWebTrap: one web a SandSpiderAI laid, from startPosition to endPosition.
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+
 public partial class SandSpiderWebTrap : MonoBehaviour
 {
+    public SandSpiderAI mainScript;
+    public int trapID;
+    public Vector3 startPosition;
+    public Vector3 endPosition;
 }

@@ -1,24 +1,6 @@
-using System;
-using System.Collections;
+// Stand-in for the game's SelectableLevel, a moon: its name and its inside, outside and daytime enemy lists.
 using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
 public partial class SelectableLevel : ScriptableObject
 {
     public List<SpawnableEnemyWithRarity> DaytimeEnemies;

@@ -1,25 +1,6 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+// Stand-in for the game's ShotgunItem, the part its Nutcracker uses: the shells loaded (2 when made), which the
+// Nutcracker's shots use up and its reload refills.
 public partial class ShotgunItem : GrabbableObject
 {
-    public int shellsLoaded;
+    public int shellsLoaded = 2;
 }

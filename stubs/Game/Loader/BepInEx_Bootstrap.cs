@@ -1,29 +1,28 @@
+// Stand-in for BepInEx 5's Chainloader: PluginInfos of the loaded plug-ins, and (stand-in only) Load,
+// which does what the loader does for one plug-in type: records its metadata, then makes a GameObject
+// kept across scene loads that holds the plug-in component, so its Awake runs.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+
 namespace BepInEx.Bootstrap
 {
 public static partial class Chainloader
 {
-    public static Dictionary<string, PluginInfo> PluginInfos { get; }
+    public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
+
+    public static BaseUnityPlugin Load(Type pluginType)
+    {
+        var meta = pluginType.GetCustomAttribute<BepInPlugin>();
+        if (meta == null) throw new ArgumentException(pluginType + " has no [BepInPlugin]");
+        var info = new PluginInfo { Metadata = meta };
+        PluginInfos[meta.GUID] = info;
+        var holder = new GameObject(meta.Name);
+        UnityEngine.Object.DontDestroyOnLoad(holder);
+        info.Instance = (BaseUnityPlugin)holder.AddComponent(pluginType);
+        return info.Instance;
+    }
 }
 
 }

@@ -1,30 +1,31 @@
+// Stand-in for BepInEx 5's ManualLogSource: each line goes to the console at once as the loader's
+// console writes it, `[Info   : <source>] text` (level padded to 7), and the same text is appended to
+// the static list Lines, which the host and the tests read.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
 using System.Runtime.CompilerServices;
-using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+
 namespace BepInEx.Logging
 {
 public partial class ManualLogSource
 {
-    [MethodImpl(MethodImplOptions.NoInlining)] public void LogError(object data) { }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void LogInfo(object data) { }
+    public static readonly List<string> Lines = new List<string>();
+
+    public ManualLogSource(string sourceName) { SourceName = sourceName; }
+    public string SourceName { get; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)] public void LogError(object data) { Log("Error", data); }
+    [MethodImpl(MethodImplOptions.NoInlining)] public void LogInfo(object data) { Log("Info", data); }
+    public void LogWarning(object data) { Log("Warning", data); }
+    public void LogMessage(object data) { Log("Message", data); }
+    public void LogDebug(object data) { Log("Debug", data); }
+
+    private void Log(string level, object data)
+    {
+        string line = "[" + level.PadRight(7) + ": " + SourceName + "] " + data;
+        lock (Lines) Lines.Add(line);
+        Console.WriteLine(line);
+    }
 }
 
 }

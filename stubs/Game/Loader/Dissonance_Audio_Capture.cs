@@ -1,24 +1,7 @@
+// Stand-in for Dissonance's microphone subscriber interface: DissonanceComms hands each subscriber the
+// recorded audio with its format.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
 using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
 namespace Dissonance.Audio.Capture
 {
 public interface IMicrophoneSubscriber

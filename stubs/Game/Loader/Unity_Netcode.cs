@@ -1,53 +1,74 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Dissonance;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
-using UnityEngine.EventSystems;
-using System.Reflection;
+// Stand-in for Unity Netcode for GameObjects: one process that is the host (client id 0) unless the
+// host makes it a client of someone else's lobby (IsHost/IsServer set false, another LocalClientId).
+// NetworkObjects spawn and despawn locally; an RPC of the host runs at once on the host.
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.AI;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
-using Unity.Netcode;
-using GameNetcodeStuff;
-using NAudio.Wave;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using Dissonance.Audio.Capture;
+
 namespace Unity.Netcode
 {
 public partial class NetworkBehaviour : MonoBehaviour
 {
-    public bool IsOwner { get; set; }
-    public bool IsServer { get; set; }
-    public bool IsSpawned { get; set; }
-    public NetworkObject NetworkObject { get; set; }
+    public NetworkObject NetworkObject { get { return GetComponentInParent<NetworkObject>(); } }
+    public bool IsSpawned { get { var n = NetworkObject; return n != null && n.IsSpawned; } }
+    public ulong OwnerClientId { get { var n = NetworkObject; return n != null ? n.OwnerClientId : 0ul; } }
+    public bool IsOwner { get { var m = NetworkManager.Singleton; return m != null && IsSpawned && OwnerClientId == m.LocalClientId; } }
+    public bool IsServer { get { var m = NetworkManager.Singleton; return m != null && m.IsServer; } }
+    public bool IsHost { get { var m = NetworkManager.Singleton; return m != null && m.IsHost; } }
 }
 
 public partial class NetworkManager : MonoBehaviour
 {
-    public bool IsConnectedClient { get; set; }
+    public static NetworkManager Singleton { get; private set; }
+    public bool IsHost { get; set; } = true;
+    public bool IsServer { get; set; } = true;
+    public bool IsClient { get; set; } = true;
+    public bool IsConnectedClient { get; set; } = true;
     public ulong LocalClientId { get; set; }
-    public static NetworkManager Singleton { get; }
+
+    private void Awake() { Singleton = this; }
 }
 
 public partial class NetworkObject : MonoBehaviour
 {
-    [MethodImpl(MethodImplOptions.NoInlining)] public void Despawn(bool destroy = true) { }
-    public bool IsSpawned { get; set; }
+    private static ulong lastId;
+
+    public ulong NetworkObjectId { get; private set; }
+    public bool IsSpawned { get; private set; }
     public ulong OwnerClientId { get; set; }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void Spawn(bool destroyWithScene = false) { }
+
+    [MethodImpl(MethodImplOptions.NoInlining)] public void Spawn(bool destroyWithScene = false)
+    {
+        if (IsSpawned) return;
+        NetworkObjectId = ++lastId;
+        IsSpawned = true;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)] public void Despawn(bool destroy = true)
+    {
+        IsSpawned = false;
+        if (destroy) Destroy(gameObject);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)] public void ChangeOwnership(ulong newOwnerClientId)
+    {
+        OwnerClientId = newOwnerClientId;
+    }
 }
 
 public partial struct NetworkObjectReference
 {
-    public static implicit operator NetworkObjectReference(NetworkObject networkObject) => default;
-    [MethodImpl(MethodImplOptions.NoInlining)] public bool TryGet(out NetworkObject networkObject, NetworkManager networkManager = null) { networkObject = default; return default; }
+    private NetworkObject target;
+
+    public static implicit operator NetworkObjectReference(NetworkObject networkObject)
+    {
+        return new NetworkObjectReference { target = networkObject };
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)] public bool TryGet(out NetworkObject networkObject, NetworkManager networkManager = null)
+    {
+        networkObject = target != null && target.IsSpawned ? target : null;
+        return networkObject != null;
+    }
 }
 
 }

@@ -1,0 +1,71 @@
+// Stand-in helpers shared by the enemy stand-ins FlowermanAI, CrawlerAI, SpringManAI, NutcrackerEnemyAI, CentipedeAI,
+// MouthDogAI, ForestGiantAI, RadMechAI, SandWormAI, BaboonBirdAI, DoublewingAI, RedLocustBees, DocileLocustBeesAI,
+// MaskedPlayerEnemy, ButlerEnemyAI and ButlerBeesEnemyAI: players near a point, a player by id, walking the agent,
+// a player within reach, holding a player, silent clips and speakers, a child transform.
+using GameNetcodeStuff;
+using UnityEngine;
+
+static class EnemiesA
+{
+    // The nearest living, controlled player strictly closer than range, or null.
+    public static PlayerControllerB Nearest(Vector3 from, float range)
+    {
+        PlayerControllerB pick = null;
+        if (StartOfRound.Instance == null || StartOfRound.Instance.allPlayerScripts == null) return null;
+        foreach (var p in StartOfRound.Instance.allPlayerScripts)
+        {
+            if (p == null || !p.isPlayerControlled || p.isPlayerDead) continue;
+            float d = Vector3.Distance(from, p.transform.position);
+            if (d < range) { range = d; pick = p; }
+        }
+        return pick;
+    }
+
+    public static PlayerControllerB Player(int id)
+    {
+        var all = StartOfRound.Instance != null ? StartOfRound.Instance.allPlayerScripts : null;
+        return all != null && id >= 0 && id < all.Length ? all[id] : null;
+    }
+
+    // The enemy's own AI walks its agent there.
+    public static void Go(EnemyAI e, Vector3 to)
+    {
+        if (e.agent != null && e.agent.enabled && e.agent.isOnNavMesh) e.agent.SetDestination(to);
+    }
+
+    // The nearest player within reach of the point that the enemy may target and that no enemy holds.
+    public static PlayerControllerB Reach(EnemyAI e, Vector3 at, float radius)
+    {
+        var p = Nearest(at, radius);
+        return p != null && p.inAnimationWithEnemy == null && e.PlayerIsTargetable(p, false, true) ? p : null;
+    }
+
+    // Holds the player in the enemy's grip (or lets go with null).
+    public static void Hold(EnemyAI e, PlayerControllerB p, bool hold)
+    {
+        if (p == null) return;
+        p.inAnimationWithEnemy = hold ? e : null;
+        e.inSpecialAnimationWithPlayer = hold ? p : null;
+        e.inSpecialAnimation = hold;
+    }
+
+    // A silent clip of the given length, so an AudioSource playing it reports isPlaying for that long.
+    public static AudioClip Clip(string name, float seconds) { return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false); }
+
+    public static AudioSource Speaker(Component on, AudioClip clip, bool loop)
+    {
+        var a = on.gameObject.AddComponent<AudioSource>();
+        a.playOnAwake = false;
+        a.clip = clip;
+        a.loop = loop;
+        return a;
+    }
+
+    public static Transform Child(Component parent, string name, Vector3 local)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.transform.localPosition = local;
+        return go.transform;
+    }
+}
