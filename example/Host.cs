@@ -30,6 +30,7 @@ namespace Example
 public static class Host
 {
     static bool loaded;
+    static string folder;
     static int mark;
     static List<string> shown = new List<string>();
 
@@ -45,8 +46,9 @@ public static class Host
     public static void Start(string moon = "Experimentation", string config = null, bool voiceMod = false, bool aiFix = false)
     {
         Mark();
-        Paths.ConfigPath = Directory.CreateTempSubdirectory("ccr-config-").FullName;
-        string file = Path.Combine(Paths.ConfigPath, Plugin.Guid + ".cfg");
+        Paths.ConfigPath = folder ??= Directory.CreateTempSubdirectory("ccr-config-").FullName;
+        string file = Path.Combine(folder, Plugin.Guid + ".cfg");
+        File.Delete(file);
         if (config != null) File.Copy(config, file);
         if (voiceMod) LoadMods("Mirage.Core", "Mirage");
         if (aiFix) LoadMods("StarlancerAI");
@@ -95,8 +97,10 @@ public static class Host
 
     static (float[] samples, int rate, int channels)? mic;
 
+    // The ship leaves the moon it is on first, as in the game, so the plug-in sees the round end.
     static void LoadMoon(string moon)
     {
+        if (StartOfRound.Instance != null && StartOfRound.Instance.shipHasLanded) { MoonLoader.EndRound(); Advance(2); }
         MoonLoader.Load(moon);
         shown.Clear();
         PlayMic();

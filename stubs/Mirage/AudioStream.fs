@@ -1,7 +1,7 @@
 // Stand-in for the voice mod's audio stream on an enemy: the line of voice it plays. A line starts with
 // InitializeAudioReceiverClientRpc (its length in samples); each packet of SendPacketClientRpc is decoded
-// with Concentus into Samples (stand-in only: 48 kHz mono, at the packet's position), and the enemy's
-// AudioSource (Audio, stand-in only) starts playing once a second of the line has come in. Packets from
+// with Concentus into Samples (stand-in only: 48 kHz mono, at the packet's position) and into the clip
+// of the enemy's AudioSource (Audio, stand-in only), which starts playing once a second has come in. Packets from
 // a sender other than AllowedSenderId (None: anyone) are dropped; here every RPC comes from the local client.
 namespace Mirage.Unity
 
@@ -27,6 +27,7 @@ module AudioStream =
             length <- lengthSamples
             this.Samples <- ResizeArray<float32>()
             this.Audio.Stop()
+            this.Audio.clip <- AudioClip.Create("voice line", lengthSamples, 1, Codec.SampleRate, true)
 
         member this.SendPacketClientRpc(packet: OpusPacket) =
             let sender = if isNull NetworkManager.Singleton then 0UL else NetworkManager.Singleton.LocalClientId
@@ -40,4 +41,5 @@ module AudioStream =
                     // A lost packet leaves silence in its place.
                     while this.Samples.Count < packet.SamplePosition do this.Samples.Add 0.0f
                     this.Samples.AddRange pcm
+                    this.Audio.clip.SetData(pcm, packet.SamplePosition) |> ignore
                     if not this.Audio.isPlaying && this.Samples.Count >= Codec.SampleRate then this.Audio.Play()

@@ -43,7 +43,7 @@ public partial class ButlerEnemyAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void SetUpPrefab()
     {
         base.SetUpPrefab();
-        ambience2 = EnemiesA.Speaker(EnemiesA.Child(this, "ambience2", Vector3.up), EnemiesA.Clip("murder music", 30f), true);
+        ambience2 = EnemiesA.Speaker(EnemiesA.Child(this, "ambience2", Vector3.up), EnemiesA.Clip("murder music", 20f), true);
         ambience2.volume = 0f;
     }
 

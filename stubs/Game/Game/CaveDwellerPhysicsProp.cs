@@ -19,6 +19,7 @@ public partial class CaveDwellerPhysicsProp : GrabbableObject
         playerHeldBy = player;
         isHeld = true;
         heldByPlayerOnServer = true;
+        player.currentlyHeldObjectServer = this;
         ai.holdingBaby = true;
         ai.SetBabySittingServerRpc(false);
         ai.ChangeOwnershipOfEnemy(player.playerClientId);
@@ -33,6 +34,7 @@ public partial class CaveDwellerPhysicsProp : GrabbableObject
         isHeld = false;
         heldByPlayerOnServer = false;
         playerHeldBy = null;
+        if (by != null && by.currentlyHeldObjectServer == this) by.currentlyHeldObjectServer = null;
         if (caveDwellerScript == null) return;
         caveDwellerScript.holdingBaby = false;
         if (by != null) caveDwellerScript.transform.position = by.transform.position + EnemyStandIn.Flat(by.transform.forward) * 0.6f;

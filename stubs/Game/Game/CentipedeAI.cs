@@ -1,8 +1,8 @@
 // Stand-in for the game's CentipedeAI (the Snare Flea): state 0 on the floor, 1 going to / hanging on the ceiling,
 // 2 ready (and the state it falls from the ceiling in), 3 clinging to a player's head. RaycastToCeiling finds a Room
 // ceiling (layer mask 256) within 20 m and switches to 1; Update then climbs it there in 1.5 s (clingingToCeiling),
-// and drops it to the floor below when it leaves state 1 while on the ceiling. A player walking under it triggers
-// the fall (TriggerCentipedeFallServerRpc); a touch while ready or falling clings to that player, who dies after
+// and drops it to the floor below when it leaves state 1 while on the ceiling. The local player walking under it
+// triggers the fall (TriggerCentipedeFallServerRpc); a touch while ready or falling clings to that player, who dies after
 // 10 s unless it lets go (StopClingingServerRpc: a 0.5 s drop-off, then back on the floor in state 0).
 using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
@@ -20,7 +20,7 @@ public partial class CentipedeAI : EnemyAI
     public bool triggeredFall;
     public Vector3 ceilingPoint;
     bool hasCeiling;
-    float moveT, clingEnds, dropEnds;
+    float moveT, clingEnds, dropEnds, wakeAt = -1f;
     Vector3 moveFrom, moveTo;
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void RaycastToCeiling()
@@ -87,13 +87,11 @@ public partial class CentipedeAI : EnemyAI
         }
         else if (s == 1 && !triggeredFall)
         {
-            // A player walking under it makes it fall.
-            foreach (var p in StartOfRound.Instance.allPlayerScripts)
-            {
-                if (p == null || !p.isPlayerControlled || p.isPlayerDead) continue;
-                Vector3 d = p.transform.position - transform.position;
-                if (d.y < 0f && d.y > -20f && new Vector2(d.x, d.z).magnitude < 1.5f) { TriggerCentipedeFallServerRpc(p.playerClientId); break; }
-            }
+            // The local player walking under it asks it to fall (each player's own game asks for its player).
+            var p = GameNetworkManager.Instance != null ? GameNetworkManager.Instance.localPlayerController : null;
+            if (p == null || !p.isPlayerControlled || p.isPlayerDead) return;
+            Vector3 d = p.transform.position - transform.position;
+            if (d.y < 0f && d.y > -20f && new Vector2(d.x, d.z).magnitude < 1.5f) TriggerCentipedeFallServerRpc(p.playerClientId);
         }
     }
 
@@ -137,7 +135,7 @@ public partial class CentipedeAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (clingingToPlayer != null || clingingToCeiling || startedCeilingAnimationCoroutine) return;
+        if (clingingToPlayer != null || clingingToCeiling || startedCeilingAnimationCoroutine || !EnemiesA.Awake(ref wakeAt)) return;
         var p = EnemiesA.Nearest(transform.position, 12f);
         if (currentBehaviourStateIndex == 2)
         {

@@ -1,7 +1,7 @@
 // Stand-in helpers shared by the enemy stand-ins FlowermanAI, CrawlerAI, SpringManAI, NutcrackerEnemyAI, CentipedeAI,
 // MouthDogAI, ForestGiantAI, RadMechAI, SandWormAI, BaboonBirdAI, DoublewingAI, RedLocustBees, DocileLocustBeesAI,
 // MaskedPlayerEnemy, ButlerEnemyAI and ButlerBeesEnemyAI: players near a point, a player by id, walking the agent,
-// a player within reach, holding a player, silent clips and speakers, a child transform.
+// a player within reach or touching, holding a player, silent clips and speakers, a child transform.
 using GameNetcodeStuff;
 using UnityEngine;
 
@@ -19,6 +19,13 @@ static class EnemiesA
             if (d < range) { range = d; pick = p; }
         }
         return pick;
+    }
+
+    // False for the first 3 s of the enemy's own AI (as it comes out of its vent): it attacks nobody then.
+    public static bool Awake(ref float wakeAt)
+    {
+        if (wakeAt < 0f) wakeAt = Time.time + 3f;
+        return Time.time >= wakeAt;
     }
 
     public static PlayerControllerB Player(int id)
@@ -40,7 +47,18 @@ static class EnemiesA
         return p != null && p.inAnimationWithEnemy == null && e.PlayerIsTargetable(p, false, true) ? p : null;
     }
 
-    // Holds the player in the enemy's grip (or lets go with null).
+    // The first player touching a sphere whom the enemy may touch (only the local player's touches count).
+    public static PlayerControllerB Touching(EnemyAI e, Vector3 at, float radius)
+    {
+        foreach (var c in Physics.OverlapSphere(at, radius, 1 << 3, QueryTriggerInteraction.Collide))
+        {
+            var p = e.MeetsStandardPlayerCollisionConditions(c, false, true);
+            if (p != null) return p;
+        }
+        return null;
+    }
+
+    // Holds the player in the enemy's grip, or lets go.
     public static void Hold(EnemyAI e, PlayerControllerB p, bool hold)
     {
         if (p == null) return;
@@ -50,7 +68,7 @@ static class EnemiesA
     }
 
     // A silent clip of the given length, so an AudioSource playing it reports isPlaying for that long.
-    public static AudioClip Clip(string name, float seconds) { return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false); }
+    public static AudioClip Clip(string name, float seconds) { return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false); }
 
     public static AudioSource Speaker(Component on, AudioClip clip, bool loop)
     {

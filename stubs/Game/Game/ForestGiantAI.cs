@@ -13,7 +13,7 @@ public partial class ForestGiantAI : EnemyAI
     public AISearchRoutine roamPlanet;
     public AISearchRoutine searchForPlayers;
     public float stopAndLookTimer;
-    float eatEnds, nextLook;
+    float eatEnds, nextLook, wakeAt = -1f;
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void GrabPlayerServerRpc(int playerId)
     {
@@ -60,7 +60,7 @@ public partial class ForestGiantAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (inEatingPlayerAnimation || stopAndLookTimer > 0f) return;
+        if (inEatingPlayerAnimation || stopAndLookTimer > 0f || !EnemiesA.Awake(ref wakeAt)) return;
         if (currentBehaviourStateIndex == 0)
         {
             if (roamPlanet == null) roamPlanet = new AISearchRoutine();

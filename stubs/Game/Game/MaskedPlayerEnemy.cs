@@ -18,7 +18,7 @@ public partial class MaskedPlayerEnemy : EnemyAI
     public bool running;
     public AISearchRoutine searchForPlayers;
     bool entranceKnown;
-    float killEnds;
+    float killEnds, wakeAt = -1f;
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void KillPlayerAnimationServerRpc(int playerObjectId)
     {
@@ -86,7 +86,7 @@ public partial class MaskedPlayerEnemy : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (inKillAnimation) return;
+        if (inKillAnimation || !EnemiesA.Awake(ref wakeAt)) return;
         var p = EnemiesA.Nearest(transform.position, 20f);
         int s = p != null ? 1 : 0;
         if (s != currentBehaviourStateIndex) SwitchToBehaviourState(s);

@@ -99,6 +99,20 @@ public static class MoonLoader
         round.outsideAINodes = Nodes("OutsideNode", Vector3.zero, 160f);
         if (index < 2) Facility(round, index == 0);
         else Desk(new Vector3(0f, 0f, 30f));
+        // Rend's trees (for the Puma): trunks on the Terrain layer, 12-14 m apart, west of the ship.
+        PumaAI.AllTreeNodes.Clear();
+        PumaAI.excludeTrees.Clear();
+        if (index == 1)
+            foreach (var at in new[] { new Vector3(-4f, 0f, -2f), new Vector3(-4f, 0f, 10f), new Vector3(-16f, 0f, 4f), new Vector3(-16f, 0f, 16f) })
+            {
+                var tree = Child(null, "Tree", at).gameObject;
+                tree.layer = 25;
+                var trunk = tree.AddComponent<CapsuleCollider>();
+                trunk.radius = 0.3f;
+                trunk.height = 10f;
+                trunk.center = Vector3.up * 5f;
+                PumaAI.AllTreeNodes.Add(tree);
+            }
 
         // The players: the host in the ship, Alice beside it, Bob inside the facility (outside on Gordion).
         start.allPlayerScripts = new[]

@@ -1,11 +1,11 @@
 // Stand-in for the game's RadMechAI (the Old Bird): state 0 roaming, 1 firing, 2 flying. On the ground it walks in
 // steps (takingStep 0.8 s of every 1.2 s, at stepMovementSpeed) unless walking is disabled. While aimingGun it fires
 // a missile every 0.5 s at targetedThreat.lastSeenPosition and shootCooldown rises (it falls again when not aiming).
-// StartGrabAttempt opens the claw for attemptGrabTimer 1.5 s; a player within 2.5 m of its claw is held and torched
-// for 3 s, then dies. Flight (EnterFlight): it rises 40 m (inSky), flies to the landing position (which
+// StartGrabAttempt opens the claw for attemptGrabTimer 1.5 s (its own AI opens it with a player within 3 m); a player
+// touching the claw is held and torched for 3 s, then dies. Flight (EnterFlight): it rises 40 m (inSky), flies to the landing position (which
 // ChangeFlightLandingPosition moves), comes down (finishingFlight) and lands in state 0. SetUpPrefab makes its eyes
 // (centerPosition, torsoContainer, flyingModeEye), its broadcast speaker LocalLRADAudio2 and, if missing, the type's
-// 8 broadcast clips (2 s each).
+// 8 broadcast clips (2 s each). Spawned on its nest it uses the nest up. Its own AI attacks nobody in its first 3 s.
 using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
 using Unity.Netcode;
@@ -36,7 +36,7 @@ public partial class RadMechAI : EnemyAI
     public Threat targetedThreat;
     public Transform torsoContainer;
     public bool waitingToAttemptGrab;
-    float stepClock, nextMissile, torchEnds, skyHeight;
+    float stepClock, nextMissile, torchEnds, skyHeight, wakeAt = -1f;
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void ChangeBroadcastClipClientRpc(int clipIndex)
     {
@@ -128,6 +128,22 @@ public partial class RadMechAI : EnemyAI
         }
     }
 
+    // Spawned on a nest, it uses it up.
+    public override void Start()
+    {
+        base.Start();
+        var nests = RoundManager.Instance != null ? RoundManager.Instance.enemyNestSpawnObjects : null;
+        if (nests == null) return;
+        foreach (var n in nests)
+        {
+            if (n == null || n.enemyType != enemyType || Vector3.Distance(n.transform.position, transform.position) > 10f) continue;
+            nests.Remove(n);
+            var no = n.GetComponent<NetworkObject>();
+            if (no != null && no.IsSpawned) no.Despawn(); else Destroy(n.gameObject);
+            return;
+        }
+    }
+
     public override void Update()
     {
         base.Update();
@@ -147,10 +163,10 @@ public partial class RadMechAI : EnemyAI
             }
         }
         else shootCooldown = Mathf.Max(0f, shootCooldown - Time.deltaTime);
-        AttemptGrabIfClose();
+        if (EnemiesA.Awake(ref wakeAt)) AttemptGrabIfClose();
         if (attemptingGrab)
         {
-            var p = EnemiesA.Reach(this, transform.position + transform.forward * 2.5f, 2.5f);
+            var p = EnemiesA.Touching(this, transform.position + transform.forward * 2.5f, 2.5f);
             if (p != null)
             {
                 attemptingGrab = false;
@@ -203,7 +219,7 @@ public partial class RadMechAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (inFlyingMode || inTorchPlayerAnimation) return;
+        if (inFlyingMode || inTorchPlayerAnimation || !EnemiesA.Awake(ref wakeAt)) return;
         if (attemptingGrab && (attemptGrabTimer -= 0.2f) < 0f) FinishAttemptGrab();
         else if (!attemptingGrab && attemptGrabTimer >= 0f) attemptGrabTimer -= 0.2f;
         var p = EnemiesA.Nearest(transform.position, 40f);
