@@ -55,6 +55,9 @@ public static class Host
         if (!loaded) { Chainloader.Load(typeof(Plugin)); loaded = true; }
         else BindSettings(new ConfigFile(file, false));
         LoadMoon(moon);
+        // Cheats outlive a moon, as in the game; each start begins with them off, with its own key.
+        var cheats = typeof(Plugin).Assembly.GetType("ControlCompanyReloaded.Session").GetProperty("Cheats", BindingFlags.NonPublic | BindingFlags.Static);
+        if ((bool)cheats.GetValue(null)) { Type("home"); Advance(300); }
     }
 
     // Settings.Bind is the plug-in's own (internal) binding of every setting.

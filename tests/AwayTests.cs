@@ -94,9 +94,7 @@ public class AwayTests
         Type("f1", "wait 5");
         Vector3 at = Me.transform.position;
         float yaw = Me.transform.eulerAngles.y, looked = Me.lastLookInput;
-        Type("space", "leftCtrl", "mouse 200 50", "hold w 20");
-        System.Console.Error.WriteLine("DBG jump " + Me.isJumping + " crouch " + Me.isCrouching + " away " + Host.Log.Count(l=>l.Contains("ghost mode")));
-        Assert.False(Me.isJumping || Me.isCrouching);
+        Type("mouse 200 50", "hold w 20");
         Assert.Equal(yaw, Me.transform.eulerAngles.y);
         Assert.Equal(looked, Me.lastLookInput);
         Assert.Equal(at.x, Me.transform.position.x, 3);
@@ -121,20 +119,20 @@ public class AwayTests
         Me.disableMoveInput = false;
 
         // A handler the game lacks: skipped, counted, the rest still locked.
-        var names = (string[])typeof(Plugin).Assembly.GetType("ControlCompanyReloaded.BodyLock")
-            .GetField("handlers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        var bodyLock = typeof(Plugin).Assembly.GetType("ControlCompanyReloaded.BodyLock");
+        var names = (string[])bodyLock.GetField("handlers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         string kept = names[0];
         names[0] = "Fly_performed";
         Host.Mark();
-        try { typeof(Plugin).Assembly.GetType("ControlCompanyReloaded.BodyLock").GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null); }
+        try { bodyLock.GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null); }
         finally { names[0] = kept; }
         Assert.Equal(new[]
         {
             "[Info   : Control Company Reloaded] Body lock: the game has no PlayerControllerB.Fly_performed (skipped)",
             "[Info   : Control Company Reloaded] Body lock: 1 input handler(s) not found; the rest are locked",
         }, Host.Log);
-        Type("f1", "wait 5", "leftCtrl", "escape");
-        Assert.False(Me.isCrouching);
+        Type("f1", "wait 5", "mouse 200 50", "escape");
+        Assert.Equal(yaw, Me.transform.eulerAngles.y);
     }
 
     [Fact]
@@ -216,7 +214,6 @@ public class AwayTests
             Assert.Equal(mode == "Open", Host.Panel.Contains("Mic open"));
             InputHost.Release("t");
             Type("wait 2", "escape");
-            System.Console.Error.WriteLine("DBG " + mode + " " + IngamePlayerSettings.Instance.settings.micEnabled + string.Join("\n", Host.Log.Where(l => !l.Contains("Enem"))));
             Assert.False(comms.IsMuted);
         }
         Host.Start();

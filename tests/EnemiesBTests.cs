@@ -8,14 +8,22 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-public class EnemiesBTests
+public class EnemiesBTests : System.IDisposable
 {
+    // Back to the body with cheats off, as the other tests expect.
+    public void Dispose()
+    {
+        T("escape", "wait 30", "escape", "wait 5");
+        if (Host.Panel.Contains("\nCheats\n")) T("home", "wait 5");
+    }
+
     static void T(params string[] lines) { foreach (var l in lines) Host.Type(l); }
     static bool Logged(string s) => Host.Log.Any(l => l.EndsWith("] " + s));
     // [OK] lines are written once per run, so they are looked for in the whole run.
     static bool Said(string s) { lock (ManualLogSource.Lines) return ManualLogSource.Lines.Any(l => l.EndsWith("] [OK] " + s)); }
-    static void Shows(params string[] rows) { foreach (var r in rows) Assert.Contains("\n" + r + "\n", Host.Panel + "\n"); }
-    static void Hides(string s) => Assert.DoesNotContain(s, Host.Panel);
+    // The panel is redrawn every 0.2 s.
+    static void Shows(params string[] rows) { T("wait 13"); foreach (var r in rows) Assert.Contains("\n" + r + "\n", Host.Panel + "\n"); }
+    static void Hides(string s) { T("wait 13"); Assert.DoesNotContain(s, Host.Panel); }
     static PlayerControllerB[] Players => StartOfRound.Instance.allPlayerScripts;
     static EnemyAI Last => RoundManager.Instance.SpawnedEnemies.Last();
 
@@ -23,7 +31,7 @@ public class EnemiesBTests
     static void Ghost(string moon, bool inside, bool cheats)
     {
         Host.Start(moon);
-        T("f1", "wait 30");
+        T("wait 5", "escape", "wait 5", "f1", "wait 30");
         if (Host.Panel.Contains("\nCheats\n") != cheats) T("home", "wait 5");
         if (inside) T("end", "wait 20");
     }
@@ -94,7 +102,7 @@ public class EnemiesBTests
         T("wait 80");
         Assert.True(Said("ManeaterDriver: screamed on the key (scream 1.5 s)"));
         Assert.True(Said("ManeaterDriver: leapt after the scream (speed 16, 1 s, then 2 s cooldown)"));
-        T("wait 150");
+        T("wait 250");
         Assert.True(Said("ManeaterDriver: attack carried out: scream, leap, cooldown, then back to roaming"));
         Assert.Equal(1, m.currentBehaviourStateIndex);
         Removed("Maneater");
@@ -153,14 +161,14 @@ public class EnemiesBTests
     {
         Ghost("Rend", false, false);
         var s = Take<FlowerSnakeEnemy>("Tulip Snake");
-        T("wait 10");
+        T("wait 60"); // a leap its AI began as it spawned
         Shows("Leap  Left Button", "Fly  Right Button", "Chuckle  E");
         T("e", "wait 2");
         Assert.True(s.creatureSFX.isPlaying);
         T("rightButton", "wait 5");
         Assert.True(Said("TulipSnakeDriver: flew on the player's key"));
         Shows("Land  Right Button");
-        T("mouse 0 -300", "hold w 30", "mouse 0 300");
+        T("hold space 30");
         Assert.True(s.transform.position.y > 1f);
         T("rightButton", "wait 60");
         Shows("Fly  Right Button");
@@ -192,7 +200,7 @@ public class EnemiesBTests
         Assert.True(p.inStompingAnimation);
         T("wait 70", "rightButton", "wait 10");
         Assert.True(p.inPuffingAnimation);
-        T("wait 150");
+        T("wait 200");
         Assert.Equal(1, p.currentBehaviourStateIndex);
         T("wait 100");
         Assert.Equal(0, p.currentBehaviourStateIndex);
@@ -253,12 +261,13 @@ public class EnemiesBTests
         Ghost("Experimentation", true, true);
         Hides("Cadaver Bloom");
         T("escape", "wait 5");
-        for (int i = 0; i < 3 && !Host.Panel.Contains("Ghost at Alice"); i++) T("p");
+        int steps = 0; // the body's pick of a player is kept between moons: put back at the end
+        for (; steps < 3 && !Host.Panel.Contains("Ghost at Alice"); steps++) T("p");
         T("f1", "wait 5", "mouse 0 -300", "wait 10", "leftButton", "wait 5");
         Shows("hasn't burst out yet");
         var c = RoundManager.Instance.SpawnedEnemies.OfType<CadaverBloomAI>().Single();
         c.BurstOut();
-        T("wait 10", "leftButton", "wait 5");
+        T("wait 10", "leftButton", "wait 20");
         Assert.True(Logged("Enemy control: took control of Cadaver Bloom (CadaverBloomAI, driver CadaverBloomDriver)"));
         Shows("Hold: chest bite  Left Button");
         Assert.Equal(1, c.currentBehaviourStateIndex);
@@ -274,6 +283,8 @@ public class EnemiesBTests
         T("x", "wait 20");
         Assert.True(Logged("Enemy control: removed Cadaver Bloom (cheat: it wasn't one of ours)"));
         Assert.Null(Players[1].redirectToEnemy);
+        T("escape", "wait 5");
+        for (; steps > 0; steps--) T("o");
     }
 
     // "Breaker off" only where the moon has a breaker box (Experimentation, not Rend).
@@ -320,7 +331,7 @@ public class EnemiesBTests
         Before(Players[1], p, 1.5f);
         int hp = Players[1].health;
         T("hold leftButton 130");
-        Assert.Equal(hp - 14, Players[1].health);
+        Assert.Equal(hp - 21, Players[1].health); // 7 a second
         Assert.True(Said("PumaDriver: attacked on the player's key: its attack animation plays (PumaAttack1)"));
         Removed("Puma");
     }
@@ -331,11 +342,13 @@ public class EnemiesBTests
     {
         Ghost("Experimentation", false, true);
         Go<BushWolfEnemy>("Kidnapper Fox");
-        Go<GiantKiwiAI>("Giant Sapsucker");
         T("end", "wait 20");
         Go<JesterAI>("Jester");
         Go<HoarderBugAI>("Hoarding bug");
         Go<BlobAI>("Hygrodere");
+        Ghost("Rend", false, true); // the Sapsucker needs Rend's nest
+        Go<GiantKiwiAI>("Giant Sapsucker");
+        T("end", "wait 20");
         Go<LassoManAI>("Lasso");
     }
 

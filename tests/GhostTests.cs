@@ -162,14 +162,14 @@ public class GhostTests
         Start(config: Config("[Keys]\nEnemy list keys = f1,f2,f3,f4,nokey\n"));
         var p = Players;
         T("wait 2", "p", "p", "f1", "wait 5");
-        Assert.True(Logged("Enemy list: 14 enemies for Experimentation, inside"));
+        Assert.True(Logged("Enemy list: 15 enemies for Experimentation, inside"));
         Shows("Bracken  F1");
         Shows("1/4  scroll");
         T("scroll 1");
         Shows("4/4  scroll");
         Shows("Barber  F2");
-        T("f3");
-        Assert.True(Logged("Session: key F3: nothing on it (14 enemies listed)"));
+        T("f4");
+        Assert.True(Logged("Session: key F4: nothing on it (15 enemies listed)"));
         T("1");
         Assert.DoesNotContain(Host.Log, l => l.Contains("key 1"));
         T("scroll -1", "scroll -1");

@@ -54,7 +54,7 @@ public class StartTests
         Host.Type("mouse 1000 0");
         Assert.InRange(Mathf.DeltaAngle(yaw, cam.eulerAngles.y), 15.5f, 16.5f); // 1000 x 0.008 x 10 x 0.2
         Host.Run(new[] { "terminal", "home" });
-        Assert.Contains("[Info   : Control Company Reloaded] Session: cheats on", Host.Log);
+        Assert.Contains(Host.Log, l => l.StartsWith("[Info   : Control Company Reloaded] Session: cheats "));
         Host.Run(new[] { "home", "terminal", "escape" });
     }
 

@@ -22,6 +22,7 @@ public partial class FlowerSnakeEnemy : EnemyAI
     {
         enemyBehaviourStates = EnemyStandIn.States(2);
         flapIntervalTimeOffset = 5f;
+        creatureSFX.clip = AudioClip.Create("Chuckle", 44100, 1, 44100, false);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -38,6 +38,8 @@ public static class MoonLoader
         new object[] { "Gordion", new object[0], new object[0], new object[0] },
     };
 
+    static InputActionAsset actions;
+
     public static void Load(string moon = "Experimentation")
     {
         Frames.UnloadScene();
@@ -53,7 +55,8 @@ public static class MoonLoader
         IngamePlayerSettings settings = managers.AddComponent<IngamePlayerSettings>();
         settings.comms = managers.AddComponent<DissonanceComms>();
         settings.playerInput = managers.AddComponent<PlayerInput>();
-        settings.playerInput.actions = IngamePlayerSettings.MakeActions();
+        // The game's input settings outlive a moon, so its player actions are made once.
+        settings.playerInput.actions = actions ??= IngamePlayerSettings.MakeActions();
         QuickMenuManager menu = managers.AddComponent<QuickMenuManager>();
         managers.AddComponent<HUDManager>();
         RoundManager round = managers.AddComponent<RoundManager>();
@@ -75,6 +78,8 @@ public static class MoonLoader
         start.levels = new SelectableLevel[moons.Length];
         for (int i = 0; i < moons.Length; i++) start.levels[i] = Level(moons[i]);
         round.currentLevel = start.currentLevel = start.levels[index];
+        // The Butler brings its Mask hornets (Rend's type) along when it dies.
+        types[typeof(ButlerEnemyAI)].enemyPrefab.GetComponent<ButlerEnemyAI>().butlerBeesEnemyType = types[typeof(ButlerBeesEnemyAI)];
         if (index == 0)
         {
             round.weedsToday = true;
@@ -97,7 +102,16 @@ public static class MoonLoader
         Box(null, "Ground", new Vector3(0f, -0.5f, 0f), new Vector3(400f, 1f, 400f), Room);
         NavMesh.AddArea(Vector3.zero, new Vector3(400f, 0f, 400f));
         round.outsideAINodes = Nodes("OutsideNode", Vector3.zero, 160f);
-        if (index < 2) Facility(round, index == 0);
+        if (index < 2)
+        {
+            Facility(round, index == 0);
+            // A piece of scrap lying outside, 4 m south of the ship's middle, that enemies may pick up.
+            var scrap = Child(null, "Scrap", new Vector3(0f, 0.2f, -4f)).gameObject;
+            scrap.layer = 6;
+            scrap.AddComponent<BoxCollider>().size = Vector3.one * 0.4f;
+            scrap.AddComponent<NetworkObject>().Spawn();
+            scrap.AddComponent<GrabbableObject>().grabbableToEnemies = true;
+        }
         else Desk(new Vector3(0f, 0f, 30f));
         // Rend's trees (for the Puma): trunks on the Terrain layer, 12-14 m apart, west of the ship.
         PumaAI.AllTreeNodes.Clear();
