@@ -6,15 +6,12 @@ using Example;
 using GameNetcodeStuff;
 using UnityEngine;
 using Xunit;
+using static Typing;
 
 public class EnemiesATests
 {
-    static void T(params string[] lines) { foreach (var l in lines) Host.Type(l); }
-    static bool Logged(string s) => Host.Log.Any(l => l.EndsWith("] " + s));
-    static bool Said(string s) { lock (ManualLogSource.Lines) return ManualLogSource.Lines.Any(l => l.EndsWith("] [OK] " + s)); }
     static void Shows(params string[] rows) { foreach (var r in rows) Assert.True((Host.Panel + "\n").Contains("\n" + r + "\n"), r + " not in\n" + Host.Panel); }
     static void Hides(string s) => Assert.DoesNotContain(s, Host.Panel);
-    static PlayerControllerB[] Players => StartOfRound.Instance.allPlayerScripts;
 
     // A fresh moon, the ghost outside or (teleported) inside, then the named enemy spawned by its list key
     // and taken.
@@ -74,6 +71,29 @@ public class EnemiesATests
         Shows("Sneaking");
         Assert.Equal(0f, f.angerMeter);
         Removed("Bracken");
+    }
+
+    // Alice and Bob are caught by touch in their own games, the driven enemy's patches aside.
+    [Fact]
+    public void BrackenCarriesABodyAndDropsIt()
+    {
+        var f = Take<FlowermanAI>("Bracken", true);
+        Before(2, f, 0.5f);
+        Hold("leftButton", 10);
+        Let("leftButton");
+        Assert.True(f.inKillAnimation);
+        T("wait 100");
+        Shows("Drop body  Left Button");
+        T("leftButton", "wait 5");
+        Assert.False(f.carryingPlayerBody);
+        Shows("Hold: anger  Left Button");
+        // Removal waits for the kill animation, then drops the body.
+        Before(1, f, 0.5f);
+        Hold("leftButton", 10);
+        Let("leftButton");
+        RemovedAfter("Bracken", 30, 90);
+        Assert.True(Players[1].isPlayerDead);
+        Assert.False(f.carryingPlayerBody);
     }
 
     [Fact]
@@ -187,6 +207,26 @@ public class EnemiesATests
         Removed("Snare Flea");
     }
 
+    [Fact]
+    public void SnareFleaClingsToAliceAndLetsGo()
+    {
+        var c = Take<CentipedeAI>("Snare Flea", true);
+        T("leftButton", "wait 15");
+        Before(1, c, 0.5f);
+        T("wait 15");
+        Shows("On Alice's head", "Let go  Right Button");
+        T("rightButton", "wait 60");
+        Assert.Null(c.clingingToPlayer);
+        T("leftButton", "wait 15");
+        Before(1, c, 0.5f);
+        T("wait 15");
+        Shows("On Alice's head");
+        // Removal lets go first.
+        RemovedAfter("Snare Flea", 10, 40);
+        Assert.Equal(0, Players[1].enemiesOnPerson);
+        Assert.False(Players[1].isPlayerDead);
+    }
+
     // Outside (the game's own flea, taken in the crosshair) there is no ceiling to climb.
     [Fact]
     public void SnareFleaFindsNoCeilingOutside()
@@ -224,6 +264,18 @@ public class EnemiesATests
     }
 
     [Fact]
+    public void EyelessDogEatsAndIsRemovedAfter()
+    {
+        var d = Take<MouthDogAI>("Eyeless dog", false);
+        T("rightButton", "wait 80");
+        Before(1, d, 0.5f);
+        T("wait 5");
+        Shows("Eating");
+        RemovedAfter("Eyeless dog", 60, 300);
+        Assert.True(Players[1].isPlayerDead);
+    }
+
+    [Fact]
     public void ForestKeeperGrabsAndEats()
     {
         var g = Take<ForestGiantAI>("Forest Keeper", false);
@@ -253,6 +305,17 @@ public class EnemiesATests
         Assert.True(Said("OldBirdDriver: landed where the player chose"));
         Shows("Fly  E");
         Removed("Old Bird");
+    }
+
+    [Fact]
+    public void OldBirdTorchesAliceAndIsRemovedAfter()
+    {
+        var r = Take<RadMechAI>("Old Bird", false);
+        Before(1, r, 2.5f);
+        T("rightButton", "wait 10");
+        Shows("Torching a player");
+        RemovedAfter("Old Bird", 60, 180);
+        Assert.True(Players[1].isPlayerDead);
     }
 
     [Fact]

@@ -7,6 +7,7 @@ using GameNetcodeStuff;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static Typing;
 
 public class EnemiesBTests : System.IDisposable
 {
@@ -17,15 +18,9 @@ public class EnemiesBTests : System.IDisposable
         if (Host.Panel.Contains("\nCheats\n")) T("home", "wait 5");
     }
 
-    static void T(params string[] lines) { foreach (var l in lines) Host.Type(l); }
-    static bool Logged(string s) => Host.Log.Any(l => l.EndsWith("] " + s));
-    // [OK] lines are written once per run, so they are looked for in the whole run.
-    static bool Said(string s) { lock (ManualLogSource.Lines) return ManualLogSource.Lines.Any(l => l.EndsWith("] [OK] " + s)); }
     // The panel is redrawn every 0.2 s.
     static void Shows(params string[] rows) { T("wait 13"); foreach (var r in rows) Assert.Contains("\n" + r + "\n", Host.Panel + "\n"); }
     static void Hides(string s) { T("wait 13"); Assert.DoesNotContain(s, Host.Panel); }
-    static PlayerControllerB[] Players => StartOfRound.Instance.allPlayerScripts;
-    static EnemyAI Last => RoundManager.Instance.SpawnedEnemies.Last();
 
     // A fresh moon and the ghost, outside or (teleported) inside; cheats as asked.
     static void Ghost(string moon, bool inside, bool cheats)
@@ -63,7 +58,6 @@ public class EnemiesBTests : System.IDisposable
         Assert.True(Logged("Enemy control: removed " + name), name + " not removed");
     }
 
-    static float Flat(Vector3 a, Vector3 b) { a.y = b.y = 0f; return Vector3.Distance(a, b); }
 
     // Puts a player a metre in front of the enemy.
     static void Before(PlayerControllerB p, EnemyAI e, float d = 1f)

@@ -7,21 +7,15 @@ using Example;
 using GameNetcodeStuff;
 using UnityEngine;
 using Xunit;
+using static Typing;
 
 public class GhostTests
 {
-    static void T(params string[] lines) { foreach (var l in lines) Host.Type(l); }
-    static bool Logged(string s) => Host.Log.Any(l => l.EndsWith("] " + s));
-    // [OK] lines are written once per run, so they are looked for in the whole run.
-    static bool Said(string s) { lock (ManualLogSource.Lines) return ManualLogSource.Lines.Any(l => l.EndsWith("] [OK] " + s)); }
     static void Shows(string s) { T("wait 13"); Assert.Contains(s, Host.Panel); }
-    static PlayerControllerB[] Players => StartOfRound.Instance.allPlayerScripts;
     static Transform Body => GameObject.Find("Control Company Reloaded body").transform;
     static Transform Cam => GameObject.Find("Control Company Reloaded camera").transform;
     static bool Lit => Cam.GetComponentInChildren<Light>().enabled;
-    static EnemyAI Last => RoundManager.Instance.SpawnedEnemies.Last();
     static string Message => Host.Panel.Split('\n').Last();
-    static float Flat(Vector3 a, Vector3 b) { a.y = b.y = 0f; return Vector3.Distance(a, b); }
 
     // A new moon after the ship has left the last one (as in the game, so the plug-in forgets that
     // round), with cheats off (the plug-in keeps them between moons).

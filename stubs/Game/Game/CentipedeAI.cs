@@ -48,8 +48,15 @@ public partial class CentipedeAI : EnemyAI
 
     [MethodImpl(MethodImplOptions.NoInlining)] public override void OnCollideWithPlayer(Collider other)
     {
-        if (clingingToPlayer != null || currentBehaviourStateIndex != 2 || isEnemyDead) return;
-        var p = MeetsStandardPlayerCollisionConditions(other, false, false);
+        if (!Busy) ClingTo(MeetsStandardPlayerCollisionConditions(other, false, false));
+    }
+
+    public override void OnOtherPlayerTouch(PlayerControllerB p) { if (!Busy) ClingTo(Touchable(p)); }
+
+    bool Busy => clingingToPlayer != null || currentBehaviourStateIndex != 2 || isEnemyDead;
+
+    void ClingTo(PlayerControllerB p)
+    {
         if (p == null) return;
         clingingToPlayer = p;
         p.enemiesOnPerson++;

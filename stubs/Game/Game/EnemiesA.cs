@@ -47,12 +47,13 @@ static class EnemiesA
         return p != null && p.inAnimationWithEnemy == null && e.PlayerIsTargetable(p, false, true) ? p : null;
     }
 
-    // The first player touching a sphere whom the enemy may touch (only the local player's touches count).
+    // The first player touching a sphere whom the enemy may touch (another player's touch on their own game).
     public static PlayerControllerB Touching(EnemyAI e, Vector3 at, float radius)
     {
         foreach (var c in Physics.OverlapSphere(at, radius, 1 << 3, QueryTriggerInteraction.Collide))
         {
-            var p = e.MeetsStandardPlayerCollisionConditions(c, false, true);
+            var p = c.GetComponent<PlayerControllerB>();
+            p = p != null && p != GameNetworkManager.Instance.localPlayerController ? e.Touchable(p, false, true) : e.MeetsStandardPlayerCollisionConditions(c, false, true);
             if (p != null) return p;
         }
         return null;

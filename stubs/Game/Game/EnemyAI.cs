@@ -176,11 +176,21 @@ public partial class EnemyAI : NetworkBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)] public virtual PlayerControllerB MeetsStandardPlayerCollisionConditions(Collider other, bool inKillAnimation = false, bool overrideIsInsideFactoryCheck = false)
     {
-        if (isEnemyDead || other == null || (!inKillAnimation && inSpecialAnimation) || stunNormalizedTimer > 0f) return null;
-        PlayerControllerB p = other.gameObject.GetComponent<PlayerControllerB>();
-        if (p == null || p != GameNetworkManager.Instance.localPlayerController) return null;
+        PlayerControllerB p = other != null ? other.gameObject.GetComponent<PlayerControllerB>() : null;
+        return p != null && p == GameNetworkManager.Instance.localPlayerController ? Touchable(p, inKillAnimation, overrideIsInsideFactoryCheck) : null;
+    }
+
+    // The checks above on the touching player's own game. Each game counts only its own player's touch, and the
+    // stand-in runs Alice's and Bob's games in this one process: their touches are checked here and reach the
+    // enemy through OnOtherPlayerTouch, past the host's plug-in patches (it drives nothing in their games).
+    public PlayerControllerB Touchable(PlayerControllerB p, bool inKillAnimation = false, bool overrideIsInsideFactoryCheck = false)
+    {
+        if (isEnemyDead || p == null || (!inKillAnimation && inSpecialAnimation) || stunNormalizedTimer > 0f) return null;
         return PlayerIsTargetable(p, false, overrideIsInsideFactoryCheck) ? p : null;
     }
+
+    // A touch by a player other than the local one, as that player's game reports it (classes that catch by touch).
+    public virtual void OnOtherPlayerTouch(PlayerControllerB p) { }
 
     [MethodImpl(MethodImplOptions.NoInlining)] public virtual void OnCollideWithPlayer(Collider other) { }
 

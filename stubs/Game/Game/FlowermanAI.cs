@@ -35,8 +35,15 @@ public partial class FlowermanAI : EnemyAI
 
     [MethodImpl(MethodImplOptions.NoInlining)] public override void OnCollideWithPlayer(Collider other)
     {
-        if (inKillAnimation || carryingPlayerBody || isEnemyDead || currentBehaviourStateIndex == 0) return;
-        var p = MeetsStandardPlayerCollisionConditions(other, inKillAnimation, false);
+        if (!Busy) Catch(MeetsStandardPlayerCollisionConditions(other, inKillAnimation, false));
+    }
+
+    public override void OnOtherPlayerTouch(PlayerControllerB p) { if (!Busy) Catch(Touchable(p)); }
+
+    bool Busy => inKillAnimation || carryingPlayerBody || isEnemyDead || currentBehaviourStateIndex == 0;
+
+    void Catch(PlayerControllerB p)
+    {
         if (p == null) return;
         inKillAnimation = true;
         EnemiesA.Hold(this, p, true);

@@ -63,8 +63,15 @@ public partial class MouthDogAI : EnemyAI
 
     [MethodImpl(MethodImplOptions.NoInlining)] public override void OnCollideWithPlayer(Collider other)
     {
-        if (inKillAnimation || carryingBody != null || currentBehaviourStateIndex < 2) return;
-        var p = MeetsStandardPlayerCollisionConditions(other, inKillAnimation, false);
+        if (!Busy) Catch(MeetsStandardPlayerCollisionConditions(other, inKillAnimation, false));
+    }
+
+    public override void OnOtherPlayerTouch(PlayerControllerB p) { if (!Busy) Catch(Touchable(p)); }
+
+    bool Busy => inKillAnimation || carryingBody != null || currentBehaviourStateIndex < 2;
+
+    void Catch(PlayerControllerB p)
+    {
         if (p == null) return;
         if (currentBehaviourStateIndex == 3) EndLungeServerRpc();
         inKillAnimation = true;
