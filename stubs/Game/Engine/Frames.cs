@@ -67,7 +67,6 @@ public partial class Time
     public static int frameCount { get; private set; }
     public static float timeScale { get; set; } = 1f;
     public static float fixedDeltaTime { get; set; } = 0.02f;
-    public static float fixedTime => time;
     internal static float fixedAccumulated;
 
     internal static void Advance(float dt)

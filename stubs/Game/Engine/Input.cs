@@ -75,14 +75,6 @@ public partial class Keyboard : InputDevice
         foreach (string n in names) Add<KeyControl>(n);
     }
     public KeyControl this[Key key] => (KeyControl)this[key.ToString()];
-    public ReadOnlyArray<KeyControl> allKeys => new ReadOnlyArray<KeyControl>(kids.ConvertAll(c => (KeyControl)c).ToArray());
-    public KeyControl spaceKey => (KeyControl)this["space"];
-    public KeyControl escapeKey => (KeyControl)this["escape"];
-    public KeyControl enterKey => (KeyControl)this["enter"];
-    public KeyControl tabKey => (KeyControl)this["tab"];
-    public KeyControl leftShiftKey => (KeyControl)this["leftShift"];
-    public KeyControl leftCtrlKey => (KeyControl)this["leftCtrl"];
-    public KeyControl leftAltKey => (KeyControl)this["leftAlt"];
 }
 
 public enum Key { None, Space, Enter, Tab, Escape, LeftShift, LeftCtrl, LeftAlt, Home, End, UpArrow, DownArrow, LeftArrow, RightArrow,
@@ -122,11 +114,6 @@ public static class InputHost
 {
     public static void Press(string control) => Set(control, 1f);
     public static void Release(string control) => Set(control, 0f);
-    public static void ReleaseAll()
-    {
-        foreach (InputControl c in Keyboard.current.kids) c.next = 0f;
-        foreach (InputControl c in Mouse.current.kids) if (!c.isDelta) c.next = 0f;
-    }
     public static void MouseDelta(Vector2 delta) => Mouse.current.delta.vnext += delta;
     public static void Scroll(float y) => Mouse.current.scroll.vnext += new Vector2(0f, y);
 
@@ -184,7 +171,6 @@ public struct InputBinding
     public string name { get; set; }
     public bool isComposite { get; set; }
     public bool isPartOfComposite { get; set; }
-    public string effectivePath => path;
     public override string ToString() => name != null && isPartOfComposite ? name + ":" + path : path;
 }
 
@@ -203,14 +189,12 @@ public partial class InputAction
     public InputActionMap actionMap { get; internal set; }
     public bool enabled { get; private set; }
     public InputActionPhase phase => !enabled ? InputActionPhase.Disabled : Magnitude(false) > 0f ? InputActionPhase.Performed : InputActionPhase.Waiting;
-    public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(list.ToArray());
     public ReadOnlyArray<InputControl> controls
         => new ReadOnlyArray<InputControl>(list.ConvertAll(b => InputSystem.FindControl(b.path)).FindAll(c => c != null).ToArray());
     public InputControl activeControl
     {
         get { foreach (InputControl c in controls) if (c.magnitude > 0f) return c; return null; }
     }
-    public bool triggered => WasPerformedThisFrame();
     public event Action<CallbackContext> started;
     public event Action<CallbackContext> performed;
     public event Action<CallbackContext> canceled;
@@ -291,7 +275,6 @@ public partial class InputAction
     [MethodImpl(MethodImplOptions.NoInlining)] public bool IsPressed() => Magnitude(false) >= 0.5f;
     public bool WasPressedThisFrame() => Magnitude(false) >= 0.5f && Magnitude(true) < 0.5f;
     public bool WasReleasedThisFrame() => enabled && Magnitude(false) < 0.5f && Vector(true).magnitude >= 0.5f;
-    public bool WasPerformedThisFrame() => type == InputActionType.Button ? WasPressedThisFrame() : Vector(false) != Vector(true) && Magnitude(false) > 0f;
 
     public string GetBindingDisplayString(int bindingIndex = 0)
     {
@@ -341,7 +324,6 @@ public partial class InputAction
         public double time => Time.realtimeSinceStartup;
         public TValue ReadValue<TValue>() where TValue : struct => action == null ? default : action.ReadValue<TValue>();
         public object ReadValueAsObject() => action?.ReadValueAsObject();
-        public bool ReadValueAsButton() => action != null && action.IsPressed();
     }
 
     public struct BindingSyntax
@@ -349,13 +331,6 @@ public partial class InputAction
         private readonly InputAction action;
         private readonly int index;
         internal BindingSyntax(InputAction action, int index) { this.action = action; this.index = index; }
-        public BindingSyntax WithName(string name)
-        {
-            InputBinding b = action.list[index];
-            b.name = name;
-            action.list[index] = b;
-            return this;
-        }
     }
 
     public struct CompositeSyntax
@@ -401,7 +376,6 @@ public class InputActionMap : IEnumerable<InputAction>
 public class InputActionAsset : ScriptableObject, IEnumerable<InputAction>
 {
     internal readonly List<InputActionMap> maps = new List<InputActionMap>();
-    public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(maps.ToArray());
     public InputAction this[string actionNameOrId] => FindAction(actionNameOrId, true);
     public InputActionMap AddActionMap(string name)
     {
@@ -440,7 +414,6 @@ public class PlayerInput : MonoBehaviour
         get => asset;
         set { asset = value; if (isActiveAndEnabled) asset?.Enable(); }
     }
-    public InputActionMap currentActionMap => asset?.maps.Count > 0 ? asset.maps[0] : null;
     private void OnEnable() => asset?.Enable();
     private void OnDisable() => asset?.Disable();
 }
@@ -449,12 +422,7 @@ public class PlayerInput : MonoBehaviour
 namespace UnityEngine.InputSystem.Controls
 {
 public class AxisControl : InputControl<float> { }
-public class ButtonControl : AxisControl
-{
-    public bool isPressed => IsPressed();
-    public bool wasPressedThisFrame => cur >= 0.5f && prev < 0.5f;
-    public bool wasReleasedThisFrame => cur < 0.5f && prev >= 0.5f;
-}
+public class ButtonControl : AxisControl { }
 public class KeyControl : ButtonControl { }
 public class Vector2Control : InputControl<Vector2> { }
 public partial class DeltaControl : Vector2Control { }

@@ -75,14 +75,12 @@ public struct Vector3 : IEquatable<Vector3>
     public static Vector3 forward => new Vector3(0f, 0f, 1f);
     public static Vector3 back => new Vector3(0f, 0f, -1f);
     public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-    public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
     public float sqrMagnitude => x * x + y * y + z * z;
     public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
     public Vector3 normalized { get { var v = this; v.Normalize(); return v; } }
     public void Normalize() { float m = magnitude; this = m > 1e-5f ? this / m : zero; }
     public static Vector3 Normalize(Vector3 v) => v.normalized;
     public static float Magnitude(Vector3 v) => v.magnitude;
-    public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b)
         => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
@@ -99,22 +97,10 @@ public struct Vector3 : IEquatable<Vector3>
         float m = d.magnitude;
         return m <= maxDistanceDelta || m == 0f ? target : current + d / m * maxDistanceDelta;
     }
-    public static Vector3 Project(Vector3 v, Vector3 onNormal)
-    {
-        float s = Dot(onNormal, onNormal);
-        return s < Mathf.Epsilon ? zero : onNormal * (Dot(v, onNormal) / s);
-    }
-    public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal) => v - Project(v, planeNormal);
-    public static Vector3 Reflect(Vector3 dir, Vector3 normal) => dir - 2f * Dot(normal, dir) * normal;
     public static float Angle(Vector3 from, Vector3 to)
     {
         float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
         return d < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
-    }
-    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-    {
-        float a = Angle(from, to);
-        return Dot(axis, Cross(from, to)) < 0f ? -a : a;
     }
     public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
         => vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
@@ -316,24 +302,18 @@ public partial struct Mathf
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Round(float f) => (float)Math.Round(f);
     public static float Floor(float f) => (float)Math.Floor(f);
-    public static float Ceil(float f) => (float)Math.Ceiling(f);
-    public static int RoundToInt(float f) => (int)Math.Round(f);
-    public static int FloorToInt(float f) => (int)Math.Floor(f);
     public static int CeilToInt(float f) => (int)Math.Ceiling(f);
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
     public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     public static float Clamp01(float value) => Clamp(value, 0f, 1f);
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-    public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
     public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-    public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
     public static float DeltaAngle(float current, float target)
     {
         float d = Repeat(target - current, 360f);
         return d > 180f ? d - 360f : d;
     }
-    public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
     public static float MoveTowards(float current, float target, float maxDelta)
         => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
     public static float MoveTowardsAngle(float current, float target, float maxDelta)
@@ -341,12 +321,6 @@ public partial struct Mathf
         float d = DeltaAngle(current, target);
         if (-maxDelta < d && d < maxDelta) return target;
         return MoveTowards(current, current + d, maxDelta);
-    }
-    public static float SmoothStep(float from, float to, float t)
-    {
-        t = Clamp01(t);
-        t = -2f * t * t * t + 3f * t * t;
-        return to * t + from * (1f - t);
     }
     public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         => SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
@@ -368,7 +342,6 @@ public partial struct Mathf
         }
         return output;
     }
-    public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
 }
 
 public struct Color : IEquatable<Color>
@@ -382,13 +355,6 @@ public struct Color : IEquatable<Color>
     public static Color white => new Color(1f, 1f, 1f);
     public static Color black => new Color(0f, 0f, 0f);
     public static Color red => new Color(1f, 0f, 0f);
-    public static Color green => new Color(0f, 1f, 0f);
-    public static Color blue => new Color(0f, 0f, 1f);
-    public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f);
-    public static Color cyan => new Color(0f, 1f, 1f);
-    public static Color magenta => new Color(1f, 0f, 1f);
-    public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-    public static Color grey => gray;
     public static Color clear => new Color(0f, 0f, 0f, 0f);
     public static Color Lerp(Color x, Color y, float t)
     {
@@ -418,19 +384,12 @@ public partial struct Bounds
     public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
     public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
     public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
-    public void Expand(float amount) => extents += new Vector3(amount, amount, amount) * 0.5f;
     public bool Contains(Vector3 p)
     {
         Vector3 lo = min, hi = max;
         return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
     }
     public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
-    public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
-    public bool Intersects(Bounds b)
-    {
-        Vector3 a0 = min, a1 = max, b0 = b.min, b1 = b.max;
-        return a0.x <= b1.x && a1.x >= b0.x && a0.y <= b1.y && a1.y >= b0.y && a0.z <= b1.z && a1.z >= b0.z;
-    }
     public override string ToString() => "Center: " + center + ", Extents: " + extents;
 }
 
@@ -440,33 +399,17 @@ public struct Ray
     public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
     public Vector3 origin { get; set; }
     public Vector3 direction { get => dir; set => dir = value.normalized; }
-    public Vector3 GetPoint(float distance) => origin + dir * distance;
     public override string ToString() => "Origin: " + origin + ", Dir: " + dir;
 }
 
 public partial class Random
 {
     private static System.Random rng = new System.Random(12345);
-    public static void InitState(int seed) { rng = new System.Random(seed); }
     public static float value => (float)rng.NextDouble();
     public static int Range(int minInclusive, int maxExclusive)
         => maxExclusive <= minInclusive ? minInclusive : rng.Next(minInclusive, maxExclusive);
     public static float Range(float minInclusive, float maxInclusive)
         => minInclusive + (float)rng.NextDouble() * (maxInclusive - minInclusive);
-    public static Vector3 onUnitSphere
-    {
-        get
-        {
-            Vector3 v;
-            do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f || v.sqrMagnitude < 1e-4f);
-            return v.normalized;
-        }
-    }
-    public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
-    public static Vector2 insideUnitCircle
-    {
-        get { float a = Range(0f, 2f * Mathf.PI), r = (float)Math.Sqrt(value); return new Vector2((float)Math.Cos(a) * r, (float)Math.Sin(a) * r); }
-    }
     public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
 }
 }

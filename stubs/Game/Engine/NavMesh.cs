@@ -21,7 +21,6 @@ public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid =
 public class NavMeshPath
 {
     internal Vector3[] points = new Vector3[0];
-    public Vector3[] corners => points;
     public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
     public void ClearCorners() { points = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
 }
@@ -92,19 +91,13 @@ public partial class NavMeshAgent : Behaviour
     public float stoppingDistance { get; set; }
     public float radius { get; set; } = 0.5f;
     public float height { get; set; } = 2f;
-    public float baseOffset { get; set; }
-    public bool autoBraking { get; set; } = true;
     public int areaMask { get; set; } = NavMesh.AllAreas;
     public bool isStopped { get; set; }
     public bool updatePosition { get; set; } = true;
     public bool updateRotation { get; set; } = true;
     public bool hasPath { get; private set; }
-    public bool pathPending => false;
-    public NavMeshPathStatus pathStatus => hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid;
     public Vector3 velocity { get; set; }
-    public Vector3 desiredVelocity => hasPath && !isStopped ? (target - nextPosition).normalized * speed : Vector3.zero;
     public Vector3 destination { get => hasPath ? target : nextPosition; set => SetDestination(value); }
-    public float remainingDistance => hasPath ? (target - nextPosition).magnitude : 0f;
     public bool isOnNavMesh => isActiveAndEnabled && NavMesh.SamplePosition(nextPosition, out _, 1f, areaMask);
     public Vector3 nextPosition
     {
@@ -134,11 +127,6 @@ public partial class NavMeshAgent : Behaviour
         return true;
     }
     public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(nextPosition, targetPosition, areaMask, path);
-    public bool SetPath(NavMeshPath path)
-    {
-        if (path.corners.Length == 0) return false;
-        return SetDestination(path.corners[path.corners.Length - 1]);
-    }
     [MethodImpl(MethodImplOptions.NoInlining)] public void ResetPath() { hasPath = false; velocity = Vector3.zero; }
     [MethodImpl(MethodImplOptions.NoInlining)] public bool Warp(Vector3 newPosition)
     {

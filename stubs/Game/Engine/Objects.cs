@@ -39,7 +39,6 @@ public partial class Object
         set { if (this is Component c && c.go is object) c.go.name = value; else objName = value; }
     }
     public HideFlags hideFlags { get; set; }
-    public int GetInstanceID() => id;
     public override string ToString() => name + " (" + GetType().FullName + ")";
     public override bool Equals(object other) => other is Object o ? this == o : other == null && !Alive(this);
     public override int GetHashCode() => id;
@@ -85,9 +84,6 @@ public partial class Object
         }
         return found.ToArray();
     }
-    public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(false);
-    public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>(false);
-    public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>(false);
 
     public static T Instantiate<T>(T original) where T : Object => (T)Scene.Clone(original, null, true, null, null);
     [MethodImpl(MethodImplOptions.NoInlining)] public static T Instantiate<T>(T original, Transform parent) where T : Object
@@ -199,14 +195,6 @@ public partial class GameObject : Object
         foreach (GameObject g in Scene.objects) if (g.Live && g.name == name) return g;
         return null;
     }
-    public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-    public static GameObject FindGameObjectWithTag(string tag)
-    {
-        GameObject[] all = FindGameObjectsWithTag(tag);
-        return all.Length > 0 ? all[0] : null;
-    }
-    public static GameObject[] FindGameObjectsWithTag(string tag)
-        => Scene.objects.FindAll(g => g.Live && g.tag == tag).ToArray();
 }
 
 public partial class Component : Object
@@ -364,8 +352,6 @@ public partial class Transform : Component, IEnumerable
     public Transform parent { get => par; set => SetParent(value, true); }
     public Transform root { get { Transform t = this; while (t.par is object) t = t.par; return t; } }
     public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
-    public int GetSiblingIndex() => par is null ? 0 : par.children.IndexOf(this);
     public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     public bool IsChildOf(Transform parent)
     {
@@ -433,9 +419,6 @@ public partial class Transform : Component, IEnumerable
         return Div(Quaternion.Inverse(lr) * (q - lp), ls);
     }
     public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-    public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-    public Vector3 TransformVector(Vector3 vector) => rotation * Vector3.Scale(lossyScale, vector);
-    public Vector3 InverseTransformVector(Vector3 vector) => Div(Quaternion.Inverse(rotation) * vector, lossyScale);
 
     public void Translate(Vector3 translation) => Translate(translation, Space.Self);
     public void Translate(Vector3 translation, Space relativeTo)
@@ -454,12 +437,6 @@ public partial class Transform : Component, IEnumerable
     {
         if (relativeTo == Space.Self) localRotation = lr * Quaternion.AngleAxis(angle, axis);
         else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-    }
-    public void RotateAround(Vector3 point, Vector3 axis, float angle)
-    {
-        Quaternion q = Quaternion.AngleAxis(angle, axis);
-        position = point + q * (position - point);
-        rotation = q * rotation;
     }
     public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
     public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);

@@ -185,14 +185,9 @@ public partial class MeshCollider : Collider
 
 public partial class Rigidbody : Component
 {
-    public bool isKinematic { get; set; }
-    public bool useGravity { get; set; } = true;
-    public float mass { get; set; } = 1f;
     public Vector3 velocity { get; set; }
     public Vector3 position { get => transform.position; set => transform.position = value; }
     public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-    public void MovePosition(Vector3 position) => transform.position = position;
-    public void MoveRotation(Quaternion rot) => transform.rotation = rot;
 }
 
 public partial class ControllerColliderHit
@@ -217,7 +212,6 @@ public partial class CharacterController : Collider
     public float stepOffset { get; set; } = 0.3f;
     public float slopeLimit { get; set; } = 45f;
     public float minMoveDistance { get; set; } = 0.001f;
-    public bool detectCollisions { get; set; } = true;
     public bool isGrounded { get; private set; }
     public CollisionFlags collisionFlags { get; private set; }
     public Vector3 velocity { get; private set; }
@@ -307,17 +301,10 @@ public partial class CharacterController : Collider
                 if (b is MonoBehaviour m && m.isActiveAndEnabled) Scene.Send(m, "OnControllerColliderHit", h);
         return flags;
     }
-
-    public bool SimpleMove(Vector3 speed)
-    {
-        Move((speed + Physics.gravity) * Time.deltaTime);
-        return isGrounded;
-    }
 }
 
 public partial class Physics
 {
-    public const int IgnoreRaycastLayer = 4;
     public const int DefaultRaycastLayers = -5;
     public const int AllLayers = -1;
     public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
@@ -327,7 +314,6 @@ public partial class Physics
     private static long Pair(Collider a, Collider b)
         => a.id < b.id ? ((long)a.id << 32) | (uint)b.id : ((long)b.id << 32) | (uint)a.id;
 
-    public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore; }
     [MethodImpl(MethodImplOptions.NoInlining)] public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers[layer1, layer2];
     [MethodImpl(MethodImplOptions.NoInlining)] public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
     {
@@ -396,10 +382,6 @@ public partial class Physics
         float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
         QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         => Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
-    public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results,
-        float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        => Fill(Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true), results);
 
     [MethodImpl(MethodImplOptions.NoInlining)] public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
         QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -419,9 +401,6 @@ public partial class Physics
     [MethodImpl(MethodImplOptions.NoInlining)] public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results,
         int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         => Fill(new List<Collider>(OverlapSphere(position, radius, layerMask, queryTriggerInteraction)), results);
-    public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        => OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
     public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers,
         QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
     {

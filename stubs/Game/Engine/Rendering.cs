@@ -60,7 +60,6 @@ public partial class Light : Behaviour
     public Color color { get; set; } = Color.white;
     public float intensity { get; set; } = 1f;
     public float range { get; set; } = 10f;
-    public float spotAngle { get; set; } = 30f;
 }
 
 public partial class Renderer : Component
@@ -68,8 +67,6 @@ public partial class Renderer : Component
     private bool on = true;
     public bool enabled { get => on; set => on = value; }
     public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-    public uint renderingLayerMask { get; set; } = 1;
-    public bool isVisible => on && go.Live;
 }
 public partial class MeshRenderer : Renderer { }
 public partial class SkinnedMeshRenderer : Renderer { }
@@ -113,7 +110,6 @@ public partial class AudioSource : Behaviour
     public bool mute { get; set; }
     public bool playOnAwake { get; set; } = true;
     public float spatialBlend { get; set; }
-    public float minDistance { get; set; } = 1f;
     public float maxDistance { get; set; } = 500f;
     public float time => isPlaying && clip != null ? Time.time - started : 0f;
     public bool isPlaying
@@ -140,10 +136,8 @@ public partial struct AnimatorStateInfo
     internal float start, len;
     public int fullPathHash { get; internal set; }
     public int shortNameHash { get; internal set; }
-    public int nameHash => fullPathHash;
     public float length => len;
     public float normalizedTime => len > 0f ? (Time.time - start) / len : 0f;
-    public bool loop => false;
     [MethodImpl(MethodImplOptions.NoInlining)] public bool IsName(string name)
     {
         int h = Animator.StringToHash(name);
@@ -157,7 +151,6 @@ public partial class Animator : Behaviour
     private readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
     public int layerCount { get; set; } = 1;
     public float speed { get; set; } = 1f;
-    public bool applyRootMotion { get; set; }
 
     // Unity's hash is its own; any fixed hash of the name does here.
     public static int StringToHash(string name)
@@ -204,8 +197,6 @@ public partial class Animator : Behaviour
         => states.TryGetValue(layerIndex, out AnimatorStateInfo s) ? s : default;
     [MethodImpl(MethodImplOptions.NoInlining)] public bool IsInTransition(int layerIndex) => false;
     [MethodImpl(MethodImplOptions.NoInlining)] public void Rebind() { values.Clear(); states.Clear(); }
-    public void SetLayerWeight(int layerIndex, float weight) { }
-    public float GetLayerWeight(int layerIndex) => 1f;
 }
 }
 

@@ -17,7 +17,6 @@ public partial class Font : Object
     public Font() { }
     public Font(string name) { this.name = name; }
     public int fontSize { get; private set; }
-    public bool dynamic => true;
     [MethodImpl(MethodImplOptions.NoInlining)] public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
         => new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "") { fontSize = size };
     public static Font CreateDynamicFontFromOSFont(string fontname, int size) => CreateDynamicFontFromOSFont(new[] { fontname }, size);
@@ -28,8 +27,6 @@ public partial class Canvas : Behaviour
 {
     public RenderMode renderMode { get; set; }
     public int sortingOrder { get; set; }
-    public Camera worldCamera { get; set; }
-    public float scaleFactor { get; set; } = 1f;
 }
 }
 
@@ -65,19 +62,13 @@ public partial class Text : MaskableGraphic
     public virtual string text { get => value; set => this.value = value ?? ""; }
     public Font font { get; set; }
     public int fontSize { get; set; } = 14;
-    public FontStyle fontStyle { get; set; }
     public float lineSpacing { get; set; } = 1f;
     public TextAnchor alignment { get; set; }
     public HorizontalWrapMode horizontalOverflow { get; set; }
     public VerticalWrapMode verticalOverflow { get; set; }
     public bool supportRichText { get; set; } = true;
-    public bool resizeTextForBestFit { get; set; }
     private int Lines => value.Length == 0 ? 0 : value.Split('\n').Length;
     public virtual float preferredHeight => Lines * fontSize * 1.15f * lineSpacing;
-    public virtual float preferredWidth
-    {
-        get { int w = 0; foreach (string l in value.Split('\n')) w = Math.Max(w, l.Length); return w * fontSize * 0.55f; }
-    }
 }
 
 public partial class BaseMeshEffect : UIBehaviour { }
@@ -86,7 +77,6 @@ public partial class Shadow : BaseMeshEffect
 {
     public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
     public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-    public bool useGraphicAlpha { get; set; } = true;
 }
 
 public partial class Outline : Shadow { }

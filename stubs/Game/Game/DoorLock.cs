@@ -24,8 +24,6 @@ public partial class DoorLock : Unity.Netcode.NetworkBehaviour
         if (!isLocked) SetOpen(true);
     }
 
-    public void UnlockDoor() { isLocked = false; }
-
     public void SetOpen(bool open)
     {
         isDoorOpened = open;

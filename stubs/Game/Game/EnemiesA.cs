@@ -7,14 +7,17 @@ using UnityEngine;
 
 static class EnemiesA
 {
-    // The nearest living, controlled player strictly closer than range, or null.
-    public static PlayerControllerB Nearest(Vector3 from, float range)
+    // The nearest living, controlled player strictly closer than range, or null. With touchBy, the local
+    // player's body counts only when the game's collision check lets that enemy touch it.
+    public static PlayerControllerB Nearest(Vector3 from, float range, EnemyAI touchBy = null)
     {
         PlayerControllerB pick = null;
         if (StartOfRound.Instance == null || StartOfRound.Instance.allPlayerScripts == null) return null;
+        PlayerControllerB local = touchBy != null && GameNetworkManager.Instance != null ? GameNetworkManager.Instance.localPlayerController : null;
         foreach (var p in StartOfRound.Instance.allPlayerScripts)
         {
             if (p == null || !p.isPlayerControlled || p.isPlayerDead) continue;
+            if (p == local && touchBy.MeetsStandardPlayerCollisionConditions(p.thisController, false, false) == null) continue;
             float d = Vector3.Distance(from, p.transform.position);
             if (d < range) { range = d; pick = p; }
         }

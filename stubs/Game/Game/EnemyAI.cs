@@ -1,6 +1,6 @@
 // Stand-in for the game's EnemyAI, the base of every enemy: Update runs DoAIInterval every AIIntervalTime
-// seconds on the owner and counts the stun timer down; behaviour states, ownership, kills, hits, the side of
-// the facility wall, player targeting, sight and touch work on this object's own state. The base AI walks
+// seconds on the owner and counts the stun timer down; behaviour states, ownership, kills, the side of
+// the facility wall, player targeting and touch work on this object's own state. The base AI walks
 // to its destination or after its target player, and one with no AI of its own roams between the AI nodes.
 // SetUpPrefab is the hook MoonLoader calls on each enemy type's prefab, after the common parts are on it.
 using System.Collections.Generic;
@@ -15,7 +15,6 @@ public partial class EnemyAI : NetworkBehaviour
     public NavMeshAgent agent;
     public Animator creatureAnimator;
     public AudioSource creatureSFX;
-    public AudioSource creatureVoice;
     public int currentBehaviourStateIndex;
     public int previousBehaviourStateIndex;
     public EnemyBehaviourState currentBehaviourState;
@@ -27,7 +26,6 @@ public partial class EnemyAI : NetworkBehaviour
     public float enemySwimTimer;
     public EnemyType enemyType;
     public Transform eye;
-    public int enemyHP = 3;
     public float AIIntervalTime = 0.2f;
     public float updateDestinationInterval;
     public GameObject[] allAINodes;
@@ -43,7 +41,6 @@ public partial class EnemyAI : NetworkBehaviour
     public Vector3 serverPosition;
     public bool removedPowerLevel;
     public float stunNormalizedTimer;
-    public PlayerControllerB stunnedByPlayer;
     public PlayerControllerB targetPlayer;
     public float updatePositionThreshold = 1f;
     public bool useSecondaryAudiosOnAnimatedObjects;
@@ -96,20 +93,6 @@ public partial class EnemyAI : NetworkBehaviour
         foreach (GameObject n in allAINodes)
             if (n != null && Vector3.Distance(n.transform.position, transform.position) < 20f) near.Add(n);
         if (near.Count > 0) agent.SetDestination(near[Random.Range(0, near.Count)].transform.position);
-    }
-
-    public bool SetDestinationToPosition(Vector3 position, bool checkForPath = false)
-    {
-        moveTowardsDestination = true;
-        movingTowardsTargetPlayer = false;
-        destination = RoundManager.Instance != null ? RoundManager.Instance.GetNavMeshPosition(position, default(NavMeshHit), 5f) : position;
-        return true;
-    }
-
-    public void SetMovingTowardsTargetPlayer(PlayerControllerB playerScript)
-    {
-        targetPlayer = playerScript;
-        movingTowardsTargetPlayer = playerScript != null;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)] public virtual void SyncPositionToClients()
@@ -196,72 +179,11 @@ public partial class EnemyAI : NetworkBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)] public virtual void DetectNoise(Vector3 noisePosition, float noiseLoudness, int timesPlayedInOneSpot = 0, int noiseID = 0) { }
 
-    public PlayerControllerB GetClosestPlayer(bool requireLineOfSight = false, bool cannotBeInShip = false, bool cannotBeNearShip = false)
-    {
-        PlayerControllerB best = null;
-        float range = float.MaxValue;
-        foreach (PlayerControllerB p in StartOfRound.Instance.allPlayerScripts)
-        {
-            if (!PlayerIsTargetable(p, cannotBeInShip)) continue;
-            if (requireLineOfSight && !CheckLineOfSightForPosition(p.gameplayCamera.transform.position, 180f, 60)) continue;
-            float d = Vector3.Distance(p.transform.position, transform.position);
-            if (d < range) { range = d; best = p; }
-        }
-        return best;
-    }
-
-    public bool TargetClosestPlayer(float bufferDistance = 1.5f, bool requireLineOfSight = false, float viewWidth = 70f)
-    {
-        targetPlayer = GetClosestPlayer(requireLineOfSight);
-        return targetPlayer != null;
-    }
-
-    public bool CheckLineOfSightForPosition(Vector3 objectPosition, float width = 45f, int range = 60, float proximityAwareness = -1f)
-    {
-        Transform from = eye != null ? eye : transform;
-        Vector3 to = objectPosition - from.position;
-        if (to.magnitude > range) return false;
-        if (Physics.Linecast(from.position, objectPosition, StartOfRound.Instance.collidersAndRoomMaskAndDefault, QueryTriggerInteraction.Ignore)) return false;
-        return to.magnitude < proximityAwareness || Vector3.Angle(from.forward, to) <= width;
-    }
-
-    public PlayerControllerB CheckLineOfSightForPlayer(float width = 45f, int range = 60, int proximityAwareness = -1)
-    {
-        foreach (PlayerControllerB p in StartOfRound.Instance.allPlayerScripts)
-            if (PlayerIsTargetable(p) && CheckLineOfSightForPosition(p.gameplayCamera.transform.position, width, range, proximityAwareness)) return p;
-        return null;
-    }
-
-    public void StartSearch(Vector3 startOfSearch, AISearchRoutine newSearch = null)
-    {
-        currentSearch = newSearch ?? new AISearchRoutine();
-        currentSearch.inProgress = true;
-        SetDestinationToPosition(startOfSearch);
-    }
-
     [MethodImpl(MethodImplOptions.NoInlining)] public virtual void StopSearch(AISearchRoutine search, bool clear = true)
     {
         if (search == null) return;
         search.inProgress = false;
         if (clear && currentSearch == search) currentSearch = null;
-    }
-
-    public virtual void HitEnemy(int force = 1, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
-    {
-        if (isEnemyDead) return;
-        enemyHP -= force;
-        if (enemyHP <= 0) KillEnemyOnOwnerClient();
-    }
-
-    public void HitEnemyOnLocalClient(int force = 1, Vector3 hitDirection = default(Vector3), PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
-    {
-        HitEnemy(force, playerWhoHit, playHitSFX, hitID);
-    }
-
-    public virtual void SetEnemyStunned(bool setToStunned, float setToStunTime = 1f, PlayerControllerB setStunnedByPlayer = null)
-    {
-        stunNormalizedTimer = setToStunned ? setToStunTime : 0f;
-        stunnedByPlayer = setToStunned ? setStunnedByPlayer : null;
     }
 
     public void KillEnemyOnOwnerClient(bool overrideDestroy = false)

@@ -7,21 +7,7 @@ internal static class EnemyStandIn
 {
     // With touch, the local player's body counts only when the game's collision check lets the enemy touch it.
     internal static PlayerControllerB Nearest(EnemyAI e, float range, bool touch = false)
-    {
-        GameNetworkManager net = GameNetworkManager.Instance;
-        PlayerControllerB local = net != null ? net.localPlayerController : null;
-        PlayerControllerB best = null;
-        StartOfRound round = StartOfRound.Instance;
-        if (round == null || round.allPlayerScripts == null) return null;
-        foreach (PlayerControllerB p in round.allPlayerScripts)
-        {
-            if (p == null || !p.isPlayerControlled || p.isPlayerDead) continue;
-            if (touch && p == local && e.MeetsStandardPlayerCollisionConditions(p.thisController, false, false) == null) continue;
-            float d = Vector3.Distance(p.transform.position, e.transform.position);
-            if (d < range) { range = d; best = p; }
-        }
-        return best;
-    }
+        => EnemiesA.Nearest(e.transform.position, range, touch ? e : null);
 
     // Follows the nearest player within range; returns them, or null (and stops) when there is none.
     internal static PlayerControllerB Chase(EnemyAI e, float range)
@@ -37,7 +23,7 @@ internal static class EnemyStandIn
     {
         e.destination = to;
         e.moveTowardsDestination = true;
-        if (e.agent != null && e.agent.enabled && e.agent.isOnNavMesh) e.agent.SetDestination(to);
+        EnemiesA.Go(e, to);
     }
 
     internal static EnemyBehaviourState[] States(int count)
@@ -54,12 +40,7 @@ internal static class EnemyStandIn
 
     // An AudioSource of its own with a silent clip of that length (isPlaying for as long as it plays).
     internal static AudioSource Speaker(Component on, string clip, float seconds)
-    {
-        AudioSource a = on.gameObject.AddComponent<AudioSource>();
-        a.playOnAwake = false;
-        a.clip = AudioClip.Create(clip, (int)(seconds * 44100), 1, 44100, false);
-        return a;
-    }
+        => EnemiesA.Speaker(on, EnemiesA.Clip(clip, seconds), false);
 
     internal static Vector3 Flat(Vector3 v)
     {

@@ -24,7 +24,8 @@ public partial class HoarderBugAI : EnemyAI
         if (p != null)
         {
             if (currentBehaviourStateIndex == 0) SwitchToBehaviourState(1);
-            EnemyStandIn.Chase(this, 15f);
+            targetPlayer = p;
+            EnemyStandIn.GoTo(this, p.transform.position);
             return;
         }
         if (currentBehaviourStateIndex == 1) SwitchToBehaviourState(0);

@@ -18,7 +18,6 @@ public partial class IngamePlayerSettings : MonoBehaviour
         public bool invertYAxis;
         public float lookSensitivity = 10f;
         public bool micEnabled = true;
-        public bool pushToTalk = true;
     }
 
     private void Awake() { Instance = this; }

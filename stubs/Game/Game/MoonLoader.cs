@@ -65,7 +65,6 @@ public static class MoonLoader
         start.collidersAndRoomMask = (1 << Colliders) | (1 << Room);
         start.collidersAndRoomMaskAndDefault = start.collidersAndRoomMask | 1;
         start.walkableSurfacesMask = start.collidersAndRoomMaskAndDefault | (1 << 25);
-        start.allPlayersCollideWithMask = start.walkableSurfacesMask | (1 << Interactable);
         start.occlusionCuller = new GameObject("OcclusionCuller").transform;
         time.sunDirect = Child(managers, "SunDirect", Vector3.up * 100f).gameObject.AddComponent<Light>();
         time.sunIndirect = Child(managers, "SunIndirect", Vector3.up * 100f).gameObject.AddComponent<Light>();
@@ -88,7 +87,6 @@ public static class MoonLoader
 
         // The ship, with its map screen and its room.
         var ship = new GameObject("HangarShip");
-        start.elevatorTransform = ship.transform;
         var bounds = Box(ship, "ShipInnerRoom", new Vector3(0f, 2f, 0f), new Vector3(10f, 4f, 8f), Triggers);
         bounds.isTrigger = true;
         start.shipInnerRoomBounds = bounds;
@@ -187,7 +185,7 @@ public static class MoonLoader
         return list;
     }
 
-    static SpawnableEnemyWithRarity Spawnable(EnemyType type) => new SpawnableEnemyWithRarity { enemyType = type, rarity = 50 };
+    static SpawnableEnemyWithRarity Spawnable(EnemyType type) => new SpawnableEnemyWithRarity { enemyType = type };
 
     static readonly Dictionary<System.Type, EnemyType> types = new Dictionary<System.Type, EnemyType>();
 
@@ -214,7 +212,6 @@ public static class MoonLoader
         enemy.agent = agent;
         enemy.creatureAnimator = go.AddComponent<Animator>();
         enemy.creatureSFX = go.AddComponent<AudioSource>();
-        enemy.creatureVoice = Child(go, "CreatureVoice", Vector3.up).gameObject.AddComponent<AudioSource>();
         enemy.eye = Child(go, "Eye", Vector3.up * 1.6f);
         enemy.enemyBehaviourStates = new[] { new EnemyBehaviourState(), new EnemyBehaviourState(), new EnemyBehaviourState() };
         enemy.AIIntervalTime = 0.2f;

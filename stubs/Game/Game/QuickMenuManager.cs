@@ -4,8 +4,4 @@ using UnityEngine;
 public partial class QuickMenuManager : MonoBehaviour
 {
     public bool isMenuOpen;
-
-    public void OpenQuickMenu() { isMenuOpen = true; }
-
-    public void CloseQuickMenu() { isMenuOpen = false; }
 }

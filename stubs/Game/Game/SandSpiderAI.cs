@@ -100,7 +100,6 @@ public partial class SandSpiderAI : EnemyAI
         var web = new GameObject("SpiderWeb" + webTraps.Count).AddComponent<SandSpiderWebTrap>();
         web.transform.position = startPosition;
         web.mainScript = this;
-        web.trapID = webTraps.Count;
         web.startPosition = startPosition;
         web.endPosition = endPosition;
         webTraps.Add(web);

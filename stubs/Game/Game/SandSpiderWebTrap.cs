@@ -4,7 +4,6 @@ using UnityEngine;
 public partial class SandSpiderWebTrap : MonoBehaviour
 {
     public SandSpiderAI mainScript;
-    public int trapID;
     public Vector3 startPosition;
     public Vector3 endPosition;
 }

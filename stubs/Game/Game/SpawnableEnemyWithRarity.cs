@@ -2,5 +2,4 @@
 public partial class SpawnableEnemyWithRarity
 {
     public EnemyType enemyType;
-    public int rarity;
 }

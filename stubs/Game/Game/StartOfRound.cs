@@ -12,7 +12,6 @@ public partial class StartOfRound : Unity.Netcode.NetworkBehaviour
     public AudioListener audioListener;
     public int collidersAndRoomMask;
     public int collidersAndRoomMaskAndDefault;
-    public int allPlayersCollideWithMask;
     public int connectedPlayersAmount;
     public bool hangarDoorsClosed;
     public bool shipHasLanded;
@@ -25,7 +24,6 @@ public partial class StartOfRound : Unity.Netcode.NetworkBehaviour
     public bool newGameIsLoading;
     public Transform occlusionCuller;
     public Collider shipInnerRoomBounds;
-    public Transform elevatorTransform;
     public Camera spectateCamera;
     public int walkableSurfacesMask;
 

@@ -17,8 +17,6 @@ public partial class ManualLogSource
     [MethodImpl(MethodImplOptions.NoInlining)] public void LogError(object data) { Log("Error", data); }
     [MethodImpl(MethodImplOptions.NoInlining)] public void LogInfo(object data) { Log("Info", data); }
     public void LogWarning(object data) { Log("Warning", data); }
-    public void LogMessage(object data) { Log("Message", data); }
-    public void LogDebug(object data) { Log("Debug", data); }
 
     private void Log(string level, object data)
     {

@@ -21,7 +21,6 @@ public partial class NetworkManager : MonoBehaviour
     public static NetworkManager Singleton { get; private set; }
     public bool IsHost { get; set; } = true;
     public bool IsServer { get; set; } = true;
-    public bool IsClient { get; set; } = true;
     public bool IsConnectedClient { get; set; } = true;
     public ulong LocalClientId { get; set; }
 
@@ -30,16 +29,12 @@ public partial class NetworkManager : MonoBehaviour
 
 public partial class NetworkObject : MonoBehaviour
 {
-    private static ulong lastId;
-
-    public ulong NetworkObjectId { get; private set; }
     public bool IsSpawned { get; private set; }
     public ulong OwnerClientId { get; set; }
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void Spawn(bool destroyWithScene = false)
     {
         if (IsSpawned) return;
-        NetworkObjectId = ++lastId;
         IsSpawned = true;
     }
 
