@@ -332,7 +332,15 @@ public class EnemiesATests
         T("leftButton", "wait 15");
         Shows("Rumbling");
         Assert.Equal(1, w.currentBehaviourStateIndex);
-        T("leftButton", "hold s 200", "rightButton", "wait 15");
+        T("leftButton", "hold s 200");
+        // Under a roof the game's emerge declines.
+        var roof = new GameObject("roof") { layer = 8 };
+        roof.transform.position = w.transform.position + Vector3.up * 6f;
+        roof.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 10f);
+        T("rightButton", "wait 15");
+        Shows("No room here");
+        Object.Destroy(roof);
+        T("wait 160", "rightButton", "wait 15");
         Shows("Bursting out");
         // Removal waits till it has landed.
         RemovedAfter("Earth Leviathan", 30, 300);

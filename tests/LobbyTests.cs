@@ -24,12 +24,21 @@ public class LobbyTests
         Assert.Equal("<color=#FF4B3E>" + marked + "</color>", Shown(marked));
         Assert.Equal("Tuesday crew", Shown("Tuesday crew"));
 
-        string file = Path.Combine(Directory.CreateTempSubdirectory("ccr-lobby-").FullName, "lobby.cfg");
-        File.WriteAllText(file, "[Lobby]\nMark my public lobbies = false\nHighlight marked lobbies = false\n");
-        Host.BindSettings(new ConfigFile(file, false));
+        // Each setting alone: marking off leaves the name and still highlights; highlighting off still marks.
+        Off("Mark my public lobbies");
         Assert.Equal("Tuesday crew", Hosted("Tuesday crew", true));
+        Assert.Equal("<color=#FF4B3E>" + marked + "</color>", Shown(marked));
+        Off("Highlight marked lobbies");
+        Assert.Equal(marked, Hosted("Tuesday crew", true));
         Assert.Equal(marked, Shown(marked));
         Host.Start();
+    }
+
+    static void Off(string setting)
+    {
+        string file = Path.Combine(Directory.CreateTempSubdirectory("ccr-lobby-").FullName, "lobby.cfg");
+        File.WriteAllText(file, "[Lobby]\n" + setting + " = false\n");
+        Host.BindSettings(new ConfigFile(file, false));
     }
 
     static string Hosted(string name, bool isPublic)

@@ -54,6 +54,16 @@ public class ModsTests
         Host.Run(new[] { "hold y 20" });
         Assert.Equal(50 * 960, stream.Samples.Count);
         Assert.True(Logged("was padded to a second, or it wouldn't play"));
+        // Typing in chat ends a line while the key is still held.
+        UnityEngine.InputSystem.InputHost.Press("y");
+        Host.Run(new[] { "wait 20" });
+        Assert.Contains("Talking as enemy", Host.Panel);
+        Host.Run(new[] { "chat", "wait 15" });
+        int ended = stream.Samples.Count;
+        Host.Run(new[] { "wait 30" });
+        Assert.Equal(ended, stream.Samples.Count);
+        UnityEngine.InputSystem.InputHost.Release("y");
+        Host.Run(new[] { "chat", "wait 5" });
     }
 
     [Fact]
