@@ -381,6 +381,11 @@ public class EnemiesATests
         Shows("Land  Right Button");
         T("rightButton", "wait 30");
         Assert.Equal(0, m.currentBehaviourStateIndex);
+        // Handed to its AI it leaves for the day; taken back, it is stopped.
+        T("f1", "wait 5");
+        m.DaytimeEnemyLeave();
+        T("wait 5", "f1", "wait 5");
+        Assert.True(m.daytimeEnemyLeaving == false && Host.Log.Any(l => l.Contains("ManticoilDriver: it was already leaving for the day")));
         Removed("Manticoil");
     }
 
