@@ -46,6 +46,13 @@ public class DeskTests
         Ok("kept its patience while driven");
         Assert.Equal(3f, desk.patienceLevel);
         Assert.Contains("Hand  Left Button", Host.Panel);
+        // The attack is named after the mood's creature; any but the hand and the tongue is tentacles.
+        desk.currentMood.manifestation = CompanyMonster.Tongue;
+        Host.Type("wait 15");
+        Assert.Contains("Tongue  Left Button", Host.Panel);
+        desk.currentMood.manifestation = (CompanyMonster)2;
+        Host.Type("wait 15");
+        Assert.Contains("Tentacles  Left Button", Host.Panel);
 
         Host.Type("rightButton");
         Host.Type("e");
