@@ -171,19 +171,15 @@ public class EnemiesATests
         Removed("Nutcracker");
     }
 
-    // Never listed (cheats on, inside, where Rend's list holds it); the game's own one can't be taken.
+    // Never listed (cheats on, inside, where Rend's list holds it); Rend's own one, ahead inside, can't be taken.
     [Fact]
     public void CadaverGrowthIsRefused()
     {
-        Take<FlowermanAI>("Bracken", true, true);
-        T("escape", "wait 20");
+        Host.Start("Rend");
+        T("f1", "wait 30", "home", "wait 15", "end", "wait 20");
         Hides("Cadaver Growth");
         Assert.Contains("Mask hornets  ", Host.Panel);
-        var cam = GameObject.Find("Control Company Reloaded camera").transform;
-        RoundManager.Instance.SpawnEnemyGameObject(cam.position + cam.forward * 5f - Vector3.up, 0f, 0,
-            RoundManager.Instance.currentLevel.Enemies.Concat(StartOfRound.Instance.levels[1].Enemies).First(x => x.enemyType.enemyName == "Cadaver Growth").enemyType);
-        Host.Mark();
-        T("wait 20", "leftButton", "wait 15");
+        T("leftButton", "wait 15");
         Shows("can't be controlled: it has no body");
         Assert.DoesNotContain(Host.Log, l => l.Contains("took control"));
         T("home", "escape", "wait 15");

@@ -1,6 +1,8 @@
 // Driving the enemies of JOBS.md D18-D33 (Maneater to the generic driver), typed as a player would: each is
 // spawned from the example's list (cheats on for other moons' enemies) and taken, then its keys are pressed.
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using BepInEx.Logging;
 using Example;
 using GameNetcodeStuff;
@@ -189,7 +191,12 @@ public class EnemiesBTests : System.IDisposable
         var p = Take<PufferAI>("Spore Lizard");
         Shows("Stomp  Left Button", "Spore puff  Right Button", "Agitate  Left Control");
         Assert.Equal(0, p.currentBehaviourStateIndex);
+        // The host's own body, outside, is far from a stomp inside: no touch of it is reported.
+        const string touched = "Enemy control: the driven enemy touched the host's own body and left it alone";
+        ((HashSet<string>)typeof(ControlCompanyReloaded.Plugin).Assembly.GetType("ControlCompanyReloaded.Check")
+            .GetField("said", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove("ok|" + touched.Replace(": ", "|"));
         T("leftButton", "wait 10");
+        Assert.False(Said(touched));
         Assert.Equal(1, p.currentBehaviourStateIndex);
         Assert.True(p.inStompingAnimation);
         T("wait 70", "rightButton", "wait 10");
@@ -204,6 +211,11 @@ public class EnemiesBTests : System.IDisposable
         Shows("Calm down  Left Control");
         T("leftCtrl", "wait 5");
         Assert.Equal(0, p.currentBehaviourStateIndex);
+        // A stomp on the body itself touches it, and leaves it alone.
+        Before(Players[0], p);
+        T("leftButton", "wait 10");
+        Assert.True(Said(touched));
+        Assert.Equal(100, Players[0].health);
         Removed("Spore Lizard");
     }
 

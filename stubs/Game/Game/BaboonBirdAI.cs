@@ -96,14 +96,14 @@ public partial class BaboonBirdAI : EnemyAI
     {
         base.DoAIInterval();
         if (doingKillAnimation) return;
-        var p = EnemiesA.Nearest(transform.position, 12f);
+        var p = EnemyStandIn.Nearest(transform.position, 12f);
         if (p == null)
         {
             if (currentBehaviourStateIndex == 2) StopFocusingThreat();
             if (aggressiveMode != 0) SetAggressiveMode(0);
             if (scoutingSearchRoutine == null) scoutingSearchRoutine = new AISearchRoutine();
             scoutingSearchRoutine.inProgress = inScoutingGroup;
-            EnemiesA.Go(this, transform.position + transform.forward * 8f);
+            EnemyStandIn.Go(this, transform.position + transform.forward * 8f);
             return;
         }
         foreach (var e in RoundManager.Instance.SpawnedEnemies)

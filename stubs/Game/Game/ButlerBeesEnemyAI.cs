@@ -7,8 +7,8 @@ public partial class ButlerBeesEnemyAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        var p = EnemiesA.Nearest(transform.position, 60f);
+        var p = EnemyStandIn.Nearest(transform.position, 60f);
         targetPlayer = p;
-        if (p != null) EnemiesA.Go(this, p.transform.position);
+        if (p != null) EnemyStandIn.Go(this, p.transform.position);
     }
 }

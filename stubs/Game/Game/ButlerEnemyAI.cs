@@ -28,7 +28,7 @@ public partial class ButlerEnemyAI : EnemyAI
     {
         timeSinceStabbing = 0f;
         stabs++;
-        var p = EnemiesA.Player(playerId);
+        var p = EnemyStandIn.Player(playerId);
         if (p == null || p.isPlayerDead) return;
         Vector3 to = p.transform.position - transform.position;
         if (to.magnitude < 3f) p.DamagePlayerFromOtherClientServerRpc(25, to.normalized, -1);
@@ -43,7 +43,7 @@ public partial class ButlerEnemyAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void SetUpPrefab()
     {
         base.SetUpPrefab();
-        ambience2 = EnemiesA.Speaker(EnemiesA.Child(this, "ambience2", Vector3.up), EnemiesA.Clip("murder music", 20f), true);
+        ambience2 = EnemyStandIn.Speaker(EnemyStandIn.Child(this, "ambience2", Vector3.up), EnemyStandIn.Clip("murder music", 20f), true);
         ambience2.volume = 0f;
     }
 
@@ -76,19 +76,19 @@ public partial class ButlerEnemyAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        var p = EnemiesA.Nearest(transform.position, 10f);
+        var p = EnemyStandIn.Nearest(transform.position, 10f);
         if (p != null) { lastSeenPlayer = p; sweepFloorTimer = 10f; }
         if (currentBehaviourStateIndex == 2)
         {
             if (lastSeenPlayer == null || lastSeenPlayer.isPlayerDead) { SwitchToBehaviourState(0); return; }
-            EnemiesA.Go(this, lastSeenPlayer.transform.position);
+            EnemyStandIn.Go(this, lastSeenPlayer.transform.position);
             if (timeSinceStabbing > 1f && Vector3.Distance(lastSeenPlayer.transform.position, transform.position) < 2f)
                 StabPlayerServerRpc((int)lastSeenPlayer.playerClientId, true);
             return;
         }
         int s = lastSeenPlayer != null ? 1 : 0;
         if (s != currentBehaviourStateIndex) SwitchToBehaviourState(s);
-        if (s == 1) EnemiesA.Go(this, lastSeenPlayer.transform.position + (transform.position - lastSeenPlayer.transform.position).normalized * 3f);
+        if (s == 1) EnemyStandIn.Go(this, lastSeenPlayer.transform.position + (transform.position - lastSeenPlayer.transform.position).normalized * 3f);
         SetSweepingAnimServerRpc(s == 0);
     }
 }

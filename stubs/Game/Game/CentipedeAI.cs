@@ -142,12 +142,12 @@ public partial class CentipedeAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (clingingToPlayer != null || clingingToCeiling || startedCeilingAnimationCoroutine || !EnemiesA.Awake(ref wakeAt)) return;
-        var p = EnemiesA.Nearest(transform.position, 12f);
+        if (clingingToPlayer != null || clingingToCeiling || startedCeilingAnimationCoroutine || !EnemyStandIn.Awake(ref wakeAt)) return;
+        var p = EnemyStandIn.Nearest(transform.position, 12f);
         if (currentBehaviourStateIndex == 2)
         {
             chaseTimer += 0.2f;
-            if (p != null && chaseTimer < 10f) EnemiesA.Go(this, p.transform.position);
+            if (p != null && chaseTimer < 10f) EnemyStandIn.Go(this, p.transform.position);
             else { chaseTimer = 0f; SwitchToBehaviourState(0); }
         }
         else if (currentBehaviourStateIndex == 0)

@@ -21,7 +21,7 @@ public partial class CrawlerAI : EnemyAI
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void BeginChasingPlayerServerRpc(int playerObjectId)
     {
-        targetPlayer = EnemiesA.Player(playerObjectId);
+        targetPlayer = EnemyStandIn.Player(playerObjectId);
         hasEnteredChaseMode = true;
         lostPlayerInChase = false;
         noticePlayerTimer = 0f;
@@ -41,7 +41,7 @@ public partial class CrawlerAI : EnemyAI
 
     void StartEating(int playerId)
     {
-        var p = EnemiesA.Player(playerId);
+        var p = EnemyStandIn.Player(playerId);
         if (bodyBeingEaten != null || p == null || p.deadBody == null) return;
         bodyBeingEaten = p.deadBody;
         targetPlayer = p;
@@ -77,7 +77,7 @@ public partial class CrawlerAI : EnemyAI
         if (inSpecialAnimation) return;
         if (currentBehaviourStateIndex == 0)
         {
-            var p = EnemiesA.Nearest(transform.position, 15f);
+            var p = EnemyStandIn.Nearest(transform.position, 15f);
             if (p != null) BeginChasingPlayerServerRpc((int)p.playerClientId);
             return;
         }
@@ -87,6 +87,6 @@ public partial class CrawlerAI : EnemyAI
             SwitchToBehaviourState(0);
             return;
         }
-        EnemiesA.Go(this, targetPlayer.transform.position);
+        EnemyStandIn.Go(this, targetPlayer.transform.position);
     }
 }

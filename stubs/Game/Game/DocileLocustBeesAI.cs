@@ -8,8 +8,8 @@ public partial class DocileLocustBeesAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        int s = EnemiesA.Nearest(transform.position, 6f) != null ? 1 : 0;
+        int s = EnemyStandIn.Nearest(transform.position, 6f) != null ? 1 : 0;
         if (s != currentBehaviourStateIndex) SwitchToBehaviourState(s);
-        if (s == 0) EnemiesA.Go(this, transform.position + transform.right * 5f);
+        if (s == 0) EnemyStandIn.Go(this, transform.position + transform.right * 5f);
     }
 }

@@ -55,7 +55,7 @@ public partial class DoublewingAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void SetUpPrefab()
     {
         base.SetUpPrefab();
-        Body = EnemiesA.Child(this, "Body", Vector3.zero);
+        Body = EnemyStandIn.Child(this, "Body", Vector3.zero);
         bodyAnimator = Body.gameObject.AddComponent<Animator>();
     }
 
@@ -89,7 +89,7 @@ public partial class DoublewingAI : EnemyAI
         if (currentBehaviourStateIndex == 1)
         {
             randomYRot += Random.Range(-40f, 40f);
-            EnemiesA.Go(this, transform.position + Quaternion.Euler(0f, randomYRot, 0f) * Vector3.forward * 10f);
+            EnemyStandIn.Go(this, transform.position + Quaternion.Euler(0f, randomYRot, 0f) * Vector3.forward * 10f);
         }
     }
 }

@@ -46,7 +46,7 @@ public partial class FlowermanAI : EnemyAI
     {
         if (p == null) return;
         inKillAnimation = true;
-        EnemiesA.Hold(this, p, true);
+        EnemyStandIn.Hold(this, p, true);
         killEnds = Time.time + 1.5f;
     }
 
@@ -57,7 +57,7 @@ public partial class FlowermanAI : EnemyAI
         {
             var p = inSpecialAnimationWithPlayer;
             inKillAnimation = false;
-            EnemiesA.Hold(this, p, false);
+            EnemyStandIn.Hold(this, p, false);
             if (p != null && !p.isPlayerDead) p.KillPlayer(Vector3.zero);
             bodyBeingCarried = p != null ? p.deadBody : null;
             carryingPlayerBody = bodyBeingCarried != null;
@@ -79,11 +79,11 @@ public partial class FlowermanAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        var p = EnemiesA.Nearest(transform.position, 40f);
+        var p = EnemyStandIn.Nearest(transform.position, 40f);
         targetPlayer = p;
         if (p == null) return;
         // Carrying a body it drags it away from the player; otherwise it creeps up on them.
         Vector3 to = carryingPlayerBody ? transform.position * 2f - p.transform.position : p.transform.position;
-        EnemiesA.Go(this, to);
+        EnemyStandIn.Go(this, to);
     }
 }

@@ -17,10 +17,10 @@ public partial class ForestGiantAI : EnemyAI
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void GrabPlayerServerRpc(int playerId)
     {
-        var p = EnemiesA.Player(playerId);
+        var p = EnemyStandIn.Player(playerId);
         if (p == null || p.isPlayerDead || inEatingPlayerAnimation || p.inAnimationWithEnemy != null) return;
         inEatingPlayerAnimation = true;
-        EnemiesA.Hold(this, p, true);
+        EnemyStandIn.Hold(this, p, true);
         eatEnds = Time.time + 3f;
     }
 
@@ -28,7 +28,7 @@ public partial class ForestGiantAI : EnemyAI
     {
         if (currentBehaviourStateIndex != 0 || inEatingPlayerAnimation) return;
         Vector3 eye = centerPosition != null ? centerPosition.position : transform.position + Vector3.up * 4f;
-        var p = EnemiesA.Nearest(transform.position, 25f);
+        var p = EnemyStandIn.Nearest(transform.position, 25f);
         if (p == null || Physics.Linecast(eye, p.transform.position + Vector3.up * 1.5f, StartOfRound.Instance.collidersAndRoomMaskAndDefault, QueryTriggerInteraction.Ignore)) return;
         stopAndLookTimer = 1f;
         targetPlayer = p;
@@ -38,7 +38,7 @@ public partial class ForestGiantAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void SetUpPrefab()
     {
         base.SetUpPrefab();
-        centerPosition = EnemiesA.Child(this, "centerPosition", Vector3.up * 4.5f);
+        centerPosition = EnemyStandIn.Child(this, "centerPosition", Vector3.up * 4.5f);
     }
 
     public override void Update()
@@ -51,7 +51,7 @@ public partial class ForestGiantAI : EnemyAI
         p.transform.position = transform.position + transform.forward + Vector3.up * 4f;
         if (Time.time < eatEnds) return;
         inEatingPlayerAnimation = false;
-        EnemiesA.Hold(this, p, false);
+        EnemyStandIn.Hold(this, p, false);
         if (!p.isPlayerDead) p.KillPlayer(Vector3.zero);
         targetPlayer = null;
         if (currentBehaviourStateIndex == 1) SwitchToBehaviourState(0);
@@ -60,18 +60,18 @@ public partial class ForestGiantAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (inEatingPlayerAnimation || stopAndLookTimer > 0f || !EnemiesA.Awake(ref wakeAt)) return;
+        if (inEatingPlayerAnimation || stopAndLookTimer > 0f || !EnemyStandIn.Awake(ref wakeAt)) return;
         if (currentBehaviourStateIndex == 0)
         {
             if (roamPlanet == null) roamPlanet = new AISearchRoutine();
             roamPlanet.inProgress = true;
-            EnemiesA.Go(this, transform.position + transform.forward * 10f);
+            EnemyStandIn.Go(this, transform.position + transform.forward * 10f);
             return;
         }
         var p = targetPlayer;
         if (currentBehaviourStateIndex != 1) return;
         if (p == null || p.isPlayerDead || Vector3.Distance(p.transform.position, transform.position) > 35f) { targetPlayer = null; SwitchToBehaviourState(0); return; }
-        EnemiesA.Go(this, p.transform.position);
+        EnemyStandIn.Go(this, p.transform.position);
         if (Vector3.Distance(p.transform.position, transform.position) < 4f) GrabPlayerServerRpc((int)p.playerClientId);
     }
 }

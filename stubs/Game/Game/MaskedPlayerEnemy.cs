@@ -22,10 +22,10 @@ public partial class MaskedPlayerEnemy : EnemyAI
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void KillPlayerAnimationServerRpc(int playerObjectId)
     {
-        var p = EnemiesA.Player(playerObjectId);
+        var p = EnemyStandIn.Player(playerObjectId);
         if (p == null || p.isPlayerDead || inKillAnimation || p.inAnimationWithEnemy != null) return;
         inKillAnimation = true;
-        EnemiesA.Hold(this, p, true);
+        EnemyStandIn.Hold(this, p, true);
         killEnds = Time.time + 2f;
     }
 
@@ -79,25 +79,25 @@ public partial class MaskedPlayerEnemy : EnemyAI
         p.transform.position = transform.position + transform.forward * 0.8f;
         if (Time.time < killEnds) return;
         inKillAnimation = false;
-        EnemiesA.Hold(this, p, false);
+        EnemyStandIn.Hold(this, p, false);
         if (!p.isPlayerDead) p.KillPlayer(Vector3.zero);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (inKillAnimation || !EnemiesA.Awake(ref wakeAt)) return;
-        var p = EnemiesA.Nearest(transform.position, 20f);
+        if (inKillAnimation || !EnemyStandIn.Awake(ref wakeAt)) return;
+        var p = EnemyStandIn.Nearest(transform.position, 20f);
         int s = p != null ? 1 : 0;
         if (s != currentBehaviourStateIndex) SwitchToBehaviourState(s);
         if (p == null)
         {
             if (searchForPlayers == null) searchForPlayers = new AISearchRoutine();
             searchForPlayers.inProgress = true;
-            if (lookAtPositionTimer > 0f) EnemiesA.Go(this, lookAtPosition);
+            if (lookAtPositionTimer > 0f) EnemyStandIn.Go(this, lookAtPosition);
             return;
         }
-        EnemiesA.Go(this, p.transform.position);
+        EnemyStandIn.Go(this, p.transform.position);
         if (Vector3.Distance(p.transform.position, transform.position) < 1.5f) KillPlayerAnimationServerRpc((int)p.playerClientId);
     }
 }

@@ -148,6 +148,8 @@ public static class MoonLoader
             var bloom = (CadaverBloomAI)Spawn(round, typeof(CadaverBloomAI), start.allPlayerScripts[1].transform.position);
             bloom.Infect(start.allPlayerScripts[1], 600f);
         }
+        // Rend's round has a Cadaver Growth of the game's own, inside, ahead of the main entrance.
+        if (index == 1) Spawn(round, typeof(CadaverGrowthAI), new Vector3(0f, -200f, -33f));
         start.shipHasLanded = true;
         start.inShipPhase = false;
     }

@@ -37,7 +37,7 @@ public partial class MouthDogAI : EnemyAI
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void StopKillAnimationServerRpc()
     {
-        if (inKillAnimation) EnemiesA.Hold(this, inSpecialAnimationWithPlayer, false);
+        if (inKillAnimation) EnemyStandIn.Hold(this, inSpecialAnimationWithPlayer, false);
         inKillAnimation = false;
         inSpecialAnimation = false;
         carryingBody = null;
@@ -50,7 +50,7 @@ public partial class MouthDogAI : EnemyAI
         AITimer = 3f;
         if (suspicionLevel >= 9) { if (currentBehaviourStateIndex != 2) SwitchToBehaviourState(2); }
         else if (currentBehaviourStateIndex == 0) SwitchToBehaviourState(1);
-        EnemiesA.Go(this, noisePosition);
+        EnemyStandIn.Go(this, noisePosition);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void ReactToOtherDogHowl(Vector3 howlPosition)
@@ -58,7 +58,7 @@ public partial class MouthDogAI : EnemyAI
         if (inKillAnimation || currentBehaviourStateIndex >= 2) return;
         suspicionLevel = 9;
         SwitchToBehaviourState(2);
-        EnemiesA.Go(this, howlPosition);
+        EnemyStandIn.Go(this, howlPosition);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)] public override void OnCollideWithPlayer(Collider other)
@@ -75,7 +75,7 @@ public partial class MouthDogAI : EnemyAI
         if (p == null) return;
         if (currentBehaviourStateIndex == 3) EndLungeServerRpc();
         inKillAnimation = true;
-        EnemiesA.Hold(this, p, true);
+        EnemyStandIn.Hold(this, p, true);
         killEnds = Time.time + 2f;
     }
 
@@ -128,9 +128,9 @@ public partial class MouthDogAI : EnemyAI
             if (--suspicionLevel <= 0) { suspicionLevel = 0; SwitchToBehaviourState(0); }
         }
         if (s != 2) return;
-        var p = EnemiesA.Nearest(transform.position, 30f);
+        var p = EnemyStandIn.Nearest(transform.position, 30f);
         if (p == null) { suspicionLevel = 2; AITimer = 2f; SwitchToBehaviourState(1); return; }
-        EnemiesA.Go(this, p.transform.position);
+        EnemyStandIn.Go(this, p.transform.position);
         if (hasEnteredChaseModeFully && lungeCooldown <= 0f && Vector3.Distance(p.transform.position, transform.position) < 6f) EnterLunge();
     }
 }

@@ -43,7 +43,7 @@ public partial class NutcrackerEnemyAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void SetUpPrefab()
     {
         base.SetUpPrefab();
-        var t = EnemiesA.Child(this, "Shotgun", new Vector3(0.4f, 1.4f, 0.5f));
+        var t = EnemyStandIn.Child(this, "Shotgun", new Vector3(0.4f, 1.4f, 0.5f));
         t.gameObject.AddComponent<NetworkObject>();
         gun = t.gameObject.AddComponent<ShotgunItem>();
     }
@@ -80,7 +80,7 @@ public partial class NutcrackerEnemyAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        var p = EnemiesA.Nearest(transform.position, 15f);
+        var p = EnemyStandIn.Nearest(transform.position, 15f);
         if (p != null)
         {
             lastPlayerSeenMoving = (int)p.playerClientId;
@@ -89,10 +89,10 @@ public partial class NutcrackerEnemyAI : EnemyAI
         }
         if (currentBehaviourStateIndex == 1 && timeSinceInspecting > 4f) { StopInspection(); SwitchToBehaviourState(0); }
         if (currentBehaviourStateIndex != 2) return;
-        var t = EnemiesA.Player(lastPlayerSeenMoving);
+        var t = EnemyStandIn.Player(lastPlayerSeenMoving);
         lostPlayerInChase = t == null || t.isPlayerDead || timeSinceSeeingTarget > 0.5f;
         if (t == null || timeSinceSeeingTarget > 6f) { lastPlayerSeenMoving = -1; SwitchToBehaviourState(0); return; }
-        EnemiesA.Go(this, t.transform.position);
+        EnemyStandIn.Go(this, t.transform.position);
         if (p == t && Vector3.Distance(p.transform.position, transform.position) < 10f && timeSinceFiringGun > 2f) AimGunServerRpc(p.transform.position);
     }
 }

@@ -96,7 +96,7 @@ public partial class RadMechAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public void AttemptGrabIfClose()
     {
         if (!attemptingGrab && attemptGrabTimer < 0f && !inFlyingMode && !inTorchPlayerAnimation
-            && EnemiesA.Reach(this, transform.position + transform.forward * 2.5f, 3f) != null) StartGrabAttempt();
+            && EnemyStandIn.Reach(this, transform.position + transform.forward * 2.5f, 3f) != null) StartGrabAttempt();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void FinishedCurrentSearchRoutine()
@@ -110,21 +110,21 @@ public partial class RadMechAI : EnemyAI
 
     [MethodImpl(MethodImplOptions.NoInlining)] public void LookForPlayersInFlight()
     {
-        var p = EnemiesA.Nearest(flightLandingPosition, 30f);
+        var p = EnemyStandIn.Nearest(flightLandingPosition, 30f);
         if (p != null && p.transform.position.y > -80f) ChangeFlightLandingPosition(p.transform.position);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)] public override void SetUpPrefab()
     {
         base.SetUpPrefab();
-        centerPosition = EnemiesA.Child(this, "centerPosition", Vector3.up * 5f);
-        torsoContainer = EnemiesA.Child(this, "torsoContainer", Vector3.up * 7f);
-        flyingModeEye = EnemiesA.Child(this, "flyingModeEye", Vector3.up * 9f);
-        LocalLRADAudio2 = EnemiesA.Speaker(EnemiesA.Child(this, "LRADAudio2", Vector3.up * 8f), null, false);
+        centerPosition = EnemyStandIn.Child(this, "centerPosition", Vector3.up * 5f);
+        torsoContainer = EnemyStandIn.Child(this, "torsoContainer", Vector3.up * 7f);
+        flyingModeEye = EnemyStandIn.Child(this, "flyingModeEye", Vector3.up * 9f);
+        LocalLRADAudio2 = EnemyStandIn.Speaker(EnemyStandIn.Child(this, "LRADAudio2", Vector3.up * 8f), null, false);
         if (enemyType != null && (enemyType.audioClips == null || enemyType.audioClips.Length < 6))
         {
             enemyType.audioClips = new AudioClip[8];
-            for (int i = 0; i < 8; i++) enemyType.audioClips[i] = EnemiesA.Clip("RadMech broadcast " + i, 2f);
+            for (int i = 0; i < 8; i++) enemyType.audioClips[i] = EnemyStandIn.Clip("RadMech broadcast " + i, 2f);
         }
     }
 
@@ -163,15 +163,15 @@ public partial class RadMechAI : EnemyAI
             }
         }
         else shootCooldown = Mathf.Max(0f, shootCooldown - Time.deltaTime);
-        if (EnemiesA.Awake(ref wakeAt)) AttemptGrabIfClose();
+        if (EnemyStandIn.Awake(ref wakeAt)) AttemptGrabIfClose();
         if (attemptingGrab)
         {
-            var p = EnemiesA.Touching(this, transform.position + transform.forward * 2.5f, 2.5f);
+            var p = EnemyStandIn.Touching(this, transform.position + transform.forward * 2.5f, 2.5f);
             if (p != null)
             {
                 attemptingGrab = false;
                 inTorchPlayerAnimation = true;
-                EnemiesA.Hold(this, p, true);
+                EnemyStandIn.Hold(this, p, true);
                 torchEnds = Time.time + 3f;
             }
         }
@@ -181,7 +181,7 @@ public partial class RadMechAI : EnemyAI
             if (p != null) p.transform.position = transform.position + transform.forward * 2.5f + Vector3.up * 4f;
             if (Time.time < torchEnds) return;
             inTorchPlayerAnimation = false;
-            EnemiesA.Hold(this, p, false);
+            EnemyStandIn.Hold(this, p, false);
             if (p != null && !p.isPlayerDead) p.KillPlayer(Vector3.zero);
             FinishAttemptGrab();
         }
@@ -219,10 +219,10 @@ public partial class RadMechAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        if (inFlyingMode || inTorchPlayerAnimation || !EnemiesA.Awake(ref wakeAt)) return;
+        if (inFlyingMode || inTorchPlayerAnimation || !EnemyStandIn.Awake(ref wakeAt)) return;
         if (attemptingGrab && (attemptGrabTimer -= 0.2f) < 0f) FinishAttemptGrab();
         else if (!attemptingGrab && attemptGrabTimer >= 0f) attemptGrabTimer -= 0.2f;
-        var p = EnemiesA.Nearest(transform.position, 40f);
+        var p = EnemyStandIn.Nearest(transform.position, 40f);
         if (p == null)
         {
             SetAimingGun(false);
@@ -237,6 +237,6 @@ public partial class RadMechAI : EnemyAI
             SetAimingGun(true);
         }
         else SetAimingGun(false);
-        EnemiesA.Go(this, p.transform.position);
+        EnemyStandIn.Go(this, p.transform.position);
     }
 }

@@ -8,10 +8,10 @@ public partial class RedLocustBees : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void DoAIInterval()
     {
         base.DoAIInterval();
-        var p = EnemiesA.Nearest(transform.position, 20f);
+        var p = EnemyStandIn.Nearest(transform.position, 20f);
         float d = p != null ? Vector3.Distance(p.transform.position, transform.position) : 99f;
         int s = d < 4f || (currentBehaviourStateIndex == 2 && p != null) ? 2 : d < 10f ? 1 : 0;
         if (s != currentBehaviourStateIndex) SwitchToBehaviourState(s);
-        if (s == 2) EnemiesA.Go(this, p.transform.position);
+        if (s == 2) EnemyStandIn.Go(this, p.transform.position);
     }
 }

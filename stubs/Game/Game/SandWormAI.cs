@@ -41,8 +41,8 @@ public partial class SandWormAI : EnemyAI
     [MethodImpl(MethodImplOptions.NoInlining)] public override void SetUpPrefab()
     {
         base.SetUpPrefab();
-        if (creatureSFX == null) creatureSFX = EnemiesA.Speaker(this, null, true);
-        creatureSFX.clip = EnemiesA.Clip("rumble", 4f);
+        if (creatureSFX == null) creatureSFX = EnemyStandIn.Speaker(this, null, true);
+        creatureSFX.clip = EnemyStandIn.Clip("rumble", 4f);
         creatureSFX.loop = true;
         creatureSFX.playOnAwake = false;
     }
@@ -70,7 +70,7 @@ public partial class SandWormAI : EnemyAI
             if (hitGroundInAnimation && Time.time - emergeAt > 6.5f) SetInGround();
             return;
         }
-        var p = EnemiesA.Nearest(transform.position, 40f);
+        var p = EnemyStandIn.Nearest(transform.position, 40f);
         if (p == null || p.transform.position.y < -80f)
         {
             targetPlayer = null;
@@ -81,7 +81,7 @@ public partial class SandWormAI : EnemyAI
         targetPlayer = p;
         if (currentBehaviourStateIndex != 1) SwitchToBehaviourState(1);
         chaseTimer += 0.2f;
-        EnemiesA.Go(this, p.transform.position);
+        EnemyStandIn.Go(this, p.transform.position);
         if (chaseTimer > 3f && Vector3.Distance(p.transform.position, transform.position) < 6f) { chaseTimer = 0f; StartEmergeAnimation(); }
     }
 }

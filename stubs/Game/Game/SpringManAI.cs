@@ -50,10 +50,10 @@ public partial class SpringManAI : EnemyAI
             if (onCooldownPhase <= 0f) SetCoilheadOnCooldownClientRpc(false);
             return;
         }
-        var t = EnemiesA.Nearest(transform.position, 30f);
+        var t = EnemyStandIn.Nearest(transform.position, 30f);
         if (t == null) { if (currentBehaviourStateIndex != 0) SwitchToBehaviourState(0); return; }
         if (currentBehaviourStateIndex != 1) SwitchToBehaviourState(1);
         targetPlayer = t;
-        if (!stoppingMovement) EnemiesA.Go(this, t.transform.position);
+        if (!stoppingMovement) EnemyStandIn.Go(this, t.transform.position);
     }
 }
