@@ -5,6 +5,8 @@
 //   mouse 120 -40        the mouse moves that much in one frame; scroll -1   the wheel turns
 //   chat | terminal | menu   the local player starts or stops typing in chat / using the terminal / the menu
 //   endround | client | moon NAME   the ship leaves / join someone else's lobby / load another moon
+//   lobby NAME public | lobby NAME private   host a lobby;   lobbies   the lobby list, a line a public lobby
+//   pickup NAME | drop NAME   that player picks up the Maneater baby within a grab's reach / lets go of it
 //   quit
 // Log lines go to the console as they are written; the panel's lines are printed when they change.
 using System;
@@ -140,11 +142,39 @@ public static class Host
                 case "endround": MoonLoader.EndRound(); Advance(1); break;
                 case "client": MoonLoader.BeClient(true); Advance(1); break;
                 case "moon": LoadMoon(words[1]); Advance(1); break;
+                case "lobby": GameNetworkManager.Instance.StartHost(string.Join(" ", words.Skip(1).Take(words.Length - 2)), words[words.Length - 1] == "public"); Advance(1); break;
+                case "lobbies": Lobbies(); break;
+                case "pickup": Baby(words[1], true); Advance(1); break;
+                case "drop": Baby(words[1], false); Advance(1); break;
                 default: Press(words, 1); break;
             }
         }
         catch (Exception e) { Console.WriteLine("host: " + line + ": " + e.Message); }
         return true;
+    }
+
+    // The lobby list as the game shows it: a slot for each public lobby, its text printed with its rich text.
+    static void Lobbies()
+    {
+        foreach (var lobby in GameNetworkManager.lobbiesMade.Where(l => l.GetData("visibility") == "public"))
+        {
+            var slot = new GameObject("lobby slot").AddComponent<LobbySlot>();
+            slot.LobbyName = slot.gameObject.AddComponent<Text>();
+            slot.SetLobby(lobby);
+            Console.WriteLine("lobby: " + slot.LobbyName.text);
+        }
+    }
+
+    // The named player picks up the Maneater baby within a grab's reach (3 m), or lets go of the one they hold.
+    static void Baby(string name, bool pickUp)
+    {
+        var player = StartOfRound.Instance.allPlayerScripts.FirstOrDefault(p => p.playerUsername == name)
+            ?? throw new ArgumentException("no player " + name);
+        var baby = UnityEngine.Object.FindObjectsOfType<CaveDwellerPhysicsProp>().FirstOrDefault(b => pickUp
+            ? Vector3.Distance(b.transform.position, player.transform.position) < 3f : b.playerHeldBy == player);
+        if (baby == null) throw new InvalidOperationException(pickUp ? "no Maneater baby within reach" : "holds no Maneater baby");
+        if (!pickUp) baby.Drop();
+        else if (!baby.PickUp(player)) throw new InvalidOperationException("the baby can't be picked up now");
     }
 
     static int Number(string s) { return int.Parse(s, CultureInfo.InvariantCulture); }

@@ -1,6 +1,8 @@
 // Stand-in for the game's lobby hosting on GameNetworkManager: StartHost keeps the host's chosen
 // lobby name and kind, opens a Steam lobby and hands it to LobbyCreated, the game's callback for a
-// lobby Steam has made, which writes the name and the kind into the lobby.
+// lobby Steam has made, which writes the name and the kind into the lobby. The lobbies made so far are
+// kept, as Steam knows them for the lobby list.
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Steamworks.Data;
 using UnityEngine;
@@ -10,13 +12,15 @@ public partial class GameNetworkManager : MonoBehaviour
     public string lobbyName;
     public bool isLobbyPublic;
     public Lobby currentLobby;
-    private static ulong lobbiesMade;
+    public static readonly List<Lobby> lobbiesMade = new List<Lobby>();
 
     public void StartHost(string name, bool isPublic)
     {
         lobbyName = name;
         isLobbyPublic = isPublic;
-        LobbyCreated(new Lobby(++lobbiesMade));
+        var lobby = new Lobby((ulong)lobbiesMade.Count + 1);
+        lobbiesMade.Add(lobby);
+        LobbyCreated(lobby);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
