@@ -191,12 +191,16 @@ public class EnemiesBTests : System.IDisposable
         var p = Take<PufferAI>("Spore Lizard");
         Shows("Stomp  Left Button", "Spore puff  Right Button", "Agitate  Left Control");
         Assert.Equal(0, p.currentBehaviourStateIndex);
-        // The host's own body, outside, is far from a stomp inside: no touch of it is reported.
+        // The host's own body, outside, is far from a stomp inside: no touch of it is reported. The line is
+        // written once a run, so it is made new again here.
         const string touched = "Enemy control: the driven enemy touched the host's own body and left it alone";
-        ((HashSet<string>)typeof(ControlCompanyReloaded.Plugin).Assembly.GetType("ControlCompanyReloaded.Check")
-            .GetField("said", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove("ok|" + touched.Replace(": ", "|"));
+        var plugin = typeof(ControlCompanyReloaded.Plugin).Assembly;
+        const BindingFlags own = BindingFlags.NonPublic | BindingFlags.Static;
+        plugin.GetType("ControlCompanyReloaded.Possession").GetField("saidOwnBody", own).SetValue(null, false);
+        ((HashSet<string>)plugin.GetType("ControlCompanyReloaded.Check").GetField("said", own).GetValue(null)).Remove("ok|" + touched.Replace(": ", "|"));
+        Host.Mark();
         T("leftButton", "wait 10");
-        Assert.False(Said(touched));
+        Assert.False(Logged("[OK] " + touched));
         Assert.Equal(1, p.currentBehaviourStateIndex);
         Assert.True(p.inStompingAnimation);
         T("wait 70", "rightButton", "wait 10");
@@ -214,7 +218,7 @@ public class EnemiesBTests : System.IDisposable
         // A stomp on the body itself touches it, and leaves it alone.
         Before(Players[0], p);
         T("leftButton", "wait 10");
-        Assert.True(Said(touched));
+        Assert.True(Logged("[OK] " + touched));
         Assert.Equal(100, Players[0].health);
         Removed("Spore Lizard");
     }

@@ -43,7 +43,7 @@ public class StartTests
         string file = Path.Combine(Directory.CreateTempSubdirectory("ccr-j1-").FullName, "my.cfg");
         File.WriteAllText(file, "[General]\nPanel size = 9\nGhost walk speed = 100\nLook speed = 0.01\nKeys off in the terminal = false\n");
         Host.Start(config: file);
-        Host.Run(new[] { "f1", "wait 10" });
+        Host.Run(new[] { "f1", "wait 11" }); // the panel is rebuilt every 13 frames (0.2 s)
         Assert.Equal(2f, GameObject.Find("Control Company Reloaded panel").transform.Find("Lines").localScale.x);
         var body = GameObject.Find("Control Company Reloaded body").transform;
         var cam = GameObject.Find("Control Company Reloaded camera").transform;
