@@ -112,10 +112,11 @@ namespace ControlCompanyReloaded
             // A strike needs no kill animation running, a hawk that can move, and Ready passing
             // for nextStrike with 1.2.
             if (hawk.doingKillAnimation || !CanMove(e) || !Ready(ref nextStrike, 1.2f)) return;
-            // The player in front of the hawk; with nobody in reach the strike animation still plays on a stand-in.
+            // The player in front of the hawk; with nobody in reach the strike animation still plays on a stand-in,
+            // but only on an uncontrolled one, since it is the death animation of the player it is played on.
             GameNetcodeStuff.PlayerControllerB success = Driver.InFront(e, 2.5f, 60f);
             GameNetcodeStuff.PlayerControllerB body = success != null ? success : StandIn();
-            if (body == null) return;
+            if (body == null || success == null && body.isPlayerControlled) return;
             hawk.StabPlayerDeathAnimServerRpc(Driver.Id(body));
             if (success == null) { Check.Ok(Part, "strike on the player's key, nobody in reach"); return; }
             var local = Game.Local;

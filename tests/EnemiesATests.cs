@@ -361,6 +361,10 @@ public class EnemiesATests
         Assert.True(Said("BaboonHawkDriver: strike on the player's key hit Alice"));
         Assert.Equal(80, Players[1].health);
         T("wait 120");
+        // With nobody in reach no player of the game gets the death animation.
+        Before(1, h, 10f);
+        T("leftCtrl", "wait 2");
+        Assert.False(h.doingKillAnimation);
         var scrap = h.heldScrap;
         // Removal drops the scrap.
         Removed("Baboon hawk");
