@@ -177,8 +177,9 @@ namespace ControlCompanyReloaded
             if (lifting)
             {
                 // The lift ends when the driven snake lets go, or the lead dies, moves to another
-                // player or leaves position 4. In that case only the two fields are cleared here.
-                if (s.clingingToPlayer == null || liftSnake == null || liftSnake.isEnemyDead || liftSnake.clingingToPlayer != s.clingingToPlayer || liftSnake.clingPosition != 4) { lifting = false; liftSnake = null; }
+                // player or leaves position 4. In that case StopLift ends it, turning off the flap of
+                // a lead that still clings.
+                if (s.clingingToPlayer == null || liftSnake == null || liftSnake.isEnemyDead || liftSnake.clingingToPlayer != s.clingingToPlayer || liftSnake.clingPosition != 4) StopLift();
                 else liftSnake.clingingPlayerFlapInterval = 1f;
             }
             else if (s.clingingToPlayer != null && s.clingPosition == 4) s.clingingPlayerFlapInterval = 0f;

@@ -180,6 +180,16 @@ public class EnemiesBTests : System.IDisposable
         T("wait 30", "leftButton", "wait 5");
         Assert.Null(s.clingingToPlayer);
         Assert.False(s.flapping);
+        // A lift on another snake, the lead on Alice, ends with its flap when the driven one lets go.
+        Before(Players[1], s);
+        RoundManager.Instance.SpawnEnemyGameObject(Players[1].transform.position, 0f, 0, s.enemyType);
+        var lead = (FlowerSnakeEnemy)Last;
+        lead.StartLeapOnLocalClient(Vector3.down);
+        T("wait 2", "leftButton", "wait 10", "rightButton", "wait 5");
+        Assert.Equal(3, s.clingPosition);
+        Assert.True(lead.flapping);
+        T("leftButton", "wait 5");
+        Assert.False(lead.flapping);
         Removed("Tulip Snake");
     }
 
