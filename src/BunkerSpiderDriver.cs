@@ -164,9 +164,9 @@ namespace ControlCompanyReloaded
             placed = place;
             placedOnce = true;
 
-            // The stride target is the gap still behind this frame's placement, and zero after a
-            // jump.
-            Vector3 tg = beyond ? Vector3.zero : behind - place;
+            // The stride target is this frame's step from where the mesh was to its placement, and
+            // zero after a jump.
+            Vector3 tg = beyond ? Vector3.zero : place - behind;
             // Gaps shorter than 0.3·dt, i.e. a catch-up slower than 0.3 m/s, count as standing
             // still.
             if (tg.sqrMagnitude < 0.09f * dt * dt) tg = Vector3.zero;

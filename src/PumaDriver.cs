@@ -650,7 +650,7 @@ internal sealed class PumaDriver : Driver
             // The target is below zero, so the volume gets under 0.02 in finite time and the sound
             // stops. From 1.0 at dt 0.02: 1 + (-0.4 - 1) × 0.02 = 0.972.
             p.attackSFX.volume = Mathf.Lerp(p.attackSFX.volume, -0.4f, Time.deltaTime);
-            if (p.attackSFXFaraway != null) p.attackSFXFaraway.volume = Mathf.Lerp(p.attackSFX.volume, -0.4f, Time.deltaTime);
+            if (p.attackSFXFaraway != null) p.attackSFXFaraway.volume = Mathf.Lerp(p.attackSFXFaraway.volume, -0.4f, Time.deltaTime);
             if (p.attackSFX.volume < 0.02f)
             {
                 p.attackSFX.Stop();

@@ -49,7 +49,8 @@ namespace ControlCompanyReloaded
                 DissonanceComms comms = Comms();
                 if (comms == null) return "unknown";
                 if (!MicOn()) return "off in the game's settings";
-                if (Settings.MicWhileAway.Value == MicMode.Open) return "open";
+                // Open mode still mutes the mic while the voice comes from the enemy.
+                if (Settings.MicWhileAway.Value == MicMode.Open) return EnemyVoice.Talking ? "muted" : "open";
                 if (Settings.MicWhileAway.Value == MicMode.Muted) return "muted";
                 // Here IsMuted true means the key is not held, so the label names the key to
                 // press.
