@@ -569,14 +569,14 @@ namespace ControlCompanyReloaded
             if (ours && e.enemyType != null)
             {
                 // The power goes back to the pool of the enemy's kind: an inside enemy with power
-                // 1 raises currentEnemyPower from 5 to 6.
+                // 1 lowers the used currentEnemyPower from 6 to 5.
                 float power = e.enemyType.PowerLevel;
                 if (e.enemyType.isOutsideEnemy)
-                    round.currentOutsideEnemyPower += power;
+                    round.currentOutsideEnemyPower -= power;
                 else if (e.enemyType.isDaytimeEnemy)
-                    round.currentDaytimeEnemyPower += power;
+                    round.currentDaytimeEnemyPower -= power;
                 else
-                    round.currentEnemyPower += power;
+                    round.currentEnemyPower -= power;
             }
             // Set for every enemy, so an enemy that was not ours has its flag set but gets no
             // refund.

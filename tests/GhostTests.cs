@@ -321,6 +321,7 @@ public class GhostTests
         Assert.True(bug == null);
 
         // One of ours, set free; taken through to the other side, it can't be.
+        float power = RoundManager.Instance.currentEnemyPower;
         T("f6", "wait 3");
         var ours = Last;
         ours.SetEnemyOutside(true);
@@ -338,6 +339,8 @@ public class GhostTests
         Shows("Despawn  X");
         T("x", "wait 2");
         Assert.True(ours == null);
+        // Its power is given back to the round.
+        Assert.Equal(power, RoundManager.Instance.currentEnemyPower);
         Assert.True(Vector3.Distance(Body.position, back) < 0.3f);
         T("home", "escape");
     }
