@@ -2266,7 +2266,8 @@ namespace ControlCompanyReloaded
             int first = page * perPage;
             // The entries on this page: with 23 entries at 9 per page, page 2 starts at 18 and
             // shows min(9, 5) = 5; Math.Max keeps it from going negative.
-            int onPage = Math.Min(perPage, Math.Max(0, Roster.Entries.Count - first));
+            // With no list keys found none is shown, as there is no key to spawn it with.
+            int onPage = Math.Min(Keys.Slots.Count, Math.Max(0, Roster.Entries.Count - first));
             // Type shrinks to 20 when more than 18 rows would show.
             int listSize = onPage > 18 ? 20 : 24;
             for (int i = 0; i < onPage; i++)

@@ -174,6 +174,12 @@ public class GhostTests
         T("f2", "wait 3");
         Assert.True(Logged("Session: key F2: spawned Thumper (inside)"));
         T("escape", "home", "escape");
+
+        // No list key on this keyboard: the pages show no keys.
+        Start(config: Config("[Keys]\nEnemy list keys = nokey\n"));
+        T("f1", "wait 5");
+        Shows("1/9  scroll");
+        T("escape");
     }
 
     [Fact]
