@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
 using HarmonyLib;
 using UnityEngine;
-using Playing = GameNetcodeStuff.PlayerControllerB;
 namespace ControlCompanyReloaded
 {
     /// <summary>
@@ -49,14 +48,14 @@ namespace ControlCompanyReloaded
             {
                 // Only PatchTargetMissing is counted and skipped; any other exception leaves
                 // Start.
-                try { Hooks.Patch(Part, typeof(Playing), handler, null, stop, null); }
+                try { Hooks.Patch(Part, typeof(PlayerControllerB), handler, null, stop, null); }
                 catch (PatchTargetMissing)
                 {
                     missing++;
                     Check.Info(Part, "the game has no PlayerControllerB." + handler + " (skipped)");
                 }
             }
-            Hooks.Patch(Part, typeof(Playing), "PlayerLookInput", Type.EmptyTypes, stop, null);
+            Hooks.Patch(Part, typeof(PlayerControllerB), "PlayerLookInput", Type.EmptyTypes, stop, null);
             Hooks.Patch(Part, typeof(HUDManager), "CanPlayerScan", Type.EmptyTypes, null,
                 Hooks.Method(typeof(BodyLock), nameof(NoScan)));
             if (missing > 0)
@@ -65,14 +64,14 @@ namespace ControlCompanyReloaded
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static bool SkipWhileAway(Playing __instance) => !(Away && __instance == Game.Local);
+        static bool SkipWhileAway(PlayerControllerB __instance) => !(Away && __instance == Game.Local);
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void NoScan(ref bool __result)
         {
             // Otherwise the game's own answer stands.
             if (Away) __result = false;
         }
-        internal static void Leave(Playing local)
+        internal static void Leave(PlayerControllerB local)
         {
             Away = true;
             if (!local.disableMoveInput)
@@ -82,7 +81,7 @@ namespace ControlCompanyReloaded
             }
             ShowBody(local, true);
         }
-        internal static void Return(Playing local)
+        internal static void Return(PlayerControllerB local)
         {
             Away = false;
             // With no body left, only the flag is cleared, so the next Leave starts fresh.
@@ -97,7 +96,7 @@ namespace ControlCompanyReloaded
         }
         // Seen from outside, the body is drawn whole, without its first-person arms; back inside,
         // only its shadow is cast again.
-        static void ShowBody(Playing local, bool outside)
+        static void ShowBody(PlayerControllerB local, bool outside)
         {
             try
             {

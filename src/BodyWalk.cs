@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
 using HarmonyLib;
 using UnityEngine;
-using Playing = GameNetcodeStuff.PlayerControllerB;
 namespace ControlCompanyReloaded
 {
     /// <summary>
@@ -46,14 +45,14 @@ namespace ControlCompanyReloaded
         internal static bool On { get; private set; }
         internal static void Start()
         {
-            Hooks.Patch(Part, typeof(Playing), "SetFaceUnderwaterFilters", Type.EmptyTypes, null,
+            Hooks.Patch(Part, typeof(PlayerControllerB), "SetFaceUnderwaterFilters", Type.EmptyTypes, null,
                 Hooks.Method(typeof(BodyWalk), nameof(ArrowsIn)));
         }
-        internal static bool Can(Playing p)
+        internal static bool Can(PlayerControllerB p)
         {
             return p != null && p.isPlayerControlled && !p.isPlayerDead;
         }
-        internal static void Toggle(Playing p)
+        internal static void Toggle(PlayerControllerB p)
         {
             On = !On;
             // Switching off sends the body's resting facing if it was turning.
@@ -62,7 +61,7 @@ namespace ControlCompanyReloaded
         }
         // The body does not walk or turn while its owner is busy in a menu, the chat, the
         // terminal or an interaction.
-        static bool Free(Playing p)
+        static bool Free(PlayerControllerB p)
         {
             // Special interaction animations block walking, except ladder climbing and the
             // shocking minigame.
@@ -76,7 +75,7 @@ namespace ControlCompanyReloaded
             return (plus.Held ? 1f : 0f) - (minus.Held ? 1f : 0f);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void ArrowsIn(Playing __instance)
+        static void ArrowsIn(PlayerControllerB __instance)
         {
             if (!On || !BodyLock.Away || __instance != Game.Local ||
                 Keys.BodyForward == null || !Can(__instance) || !Free(__instance)) return;
@@ -91,7 +90,7 @@ namespace ControlCompanyReloaded
         }
         // Turns the body with the left and right keys, and sends its facing while it turns and
         // once more when it stops.
-        internal static void Turn(Playing p, bool keysOff)
+        internal static void Turn(PlayerControllerB p, bool keysOff)
         {
             if (!On || p == null || !Can(p) || p.thisPlayerBody == null) return;
             sinceSent += Time.deltaTime;
@@ -119,12 +118,12 @@ namespace ControlCompanyReloaded
                 Send(p, true);
             }
         }
-        internal static void Stop(Playing p)
+        internal static void Stop(PlayerControllerB p)
         {
             if (turning && p != null && Can(p) && p.thisPlayerBody != null) Send(p, true);
             turning = false;
         }
-        static void Send(Playing p, bool always)
+        static void Send(PlayerControllerB p, bool always)
         {
             float y = p.thisPlayerBody.localEulerAngles.y;
             // DeltaAngle wraps around. From 359 to 1 is 2 degrees, which is sent; from 359 to 0.5

@@ -10,9 +10,9 @@ using System;
 using System.Reflection;
 using Dissonance;
 using Dissonance.Audio.Capture;
+using GameNetcodeStuff;
 using NAudio.Wave;
 using UnityEngine;
-using Playing = GameNetcodeStuff.PlayerControllerB;
 namespace ControlCompanyReloaded
 {
     /// <summary>
@@ -149,7 +149,7 @@ namespace ControlCompanyReloaded
             return Talking ? Panel.Warn("Talking as enemy") : "Talk as enemy";
         }
         // Returns null, or what to say on the key.
-        internal static string Tick(Playing local, Possession p, bool keysOff)
+        internal static string Tick(PlayerControllerB local, Possession p, bool keysOff)
         {
             // Any exception aborts the line and puts the enemy back at once.
             try
@@ -175,7 +175,7 @@ namespace ControlCompanyReloaded
             }
             catch (Exception ex) { Check.Problem(Part, "talking as the enemy: " + ex); Abort(); return "Talking as the enemy failed (see the log)"; }
         }
-        static string Begin(Playing local, EnemyAI e)
+        static string Begin(PlayerControllerB local, EnemyAI e)
         {
             // The components may sit on the enemy, a parent or a child.
             var st = On(e, streamType);
@@ -183,7 +183,7 @@ namespace ControlCompanyReloaded
             if (st == null || mp == null) return "No Mirage voice on this enemy";
             var comms = IngamePlayerSettings.Instance != null ? IngamePlayerSettings.Instance.comms : null;
             if (comms == null) return "No voice chat";
-            var mimicked = mimicking.GetValue(mp, null) as Playing;
+            var mimicked = mimicking.GetValue(mp, null) as PlayerControllerB;
             bool masked = e is MaskedPlayerEnemy;
             // A Masked that mimics nobody has no voice to use.
             if (masked && mimicked == null) return "It mimics nobody";
@@ -305,7 +305,7 @@ namespace ControlCompanyReloaded
             // A Masked's mimic was never changed, so only its allowed sender is restored.
             if (!b.Masked && b.Mimic != null)
             {
-                var now = mimicking.GetValue(b.Mimic, null) as Playing;
+                var now = mimicking.GetValue(b.Mimic, null) as PlayerControllerB;
                 // The mimic is set again only if it changed: back to the saved player, or reset
                 // when it had mimicked nobody.
                 if (now != b.Mimicked)
@@ -335,7 +335,7 @@ namespace ControlCompanyReloaded
         sealed class Before
         {
             internal Component Stream, Mimic;
-            internal Playing Mimicked;
+            internal PlayerControllerB Mimicked;
             internal object Allowed;
             internal bool Masked;
             internal float Due = float.MaxValue;   // When to put the enemy back.
