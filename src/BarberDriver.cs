@@ -36,9 +36,8 @@ namespace ControlCompanyReloaded
 
         internal override float Speed(EnemyAI e, bool sprint)
         {
-            var b = (ClaySurgeonAI)e;
             // The same speed is used whether walking or sprinting.
-            return b.jumpSpeed;
+            return ((ClaySurgeonAI)e).jumpSpeed;
         }
 
         internal override string SecondaryLabel(EnemyAI e) { return "Hold: move off the beat"; }

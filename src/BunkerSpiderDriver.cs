@@ -10,7 +10,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
-using Unity.Netcode;
 using UnityEngine;
 
 namespace ControlCompanyReloaded
@@ -146,7 +145,7 @@ namespace ControlCompanyReloaded
             facing = Quaternion.RotateTowards(facing, heading, BodyTurn * dt);
             // Only the owner checks whether the mesh moved more than 2 cm (0.0004 = 0.02²) since
             // the last Tick placed it.
-            if (placedOnce && ((NetworkBehaviour)s).IsOwner)
+            if (placedOnce && s.IsOwner)
             {
                 if ((behind - placed).sqrMagnitude > 0.0004f)
                     Check.Problem(Part, "the game moved the body by itself while the player drove it");
@@ -188,7 +187,7 @@ namespace ControlCompanyReloaded
             var s = (SandSpiderAI)e;
             var tr = s.meshContainer;
             // Only the server sends, and only after the base position has been sent.
-            if (tr == null || !((NetworkBehaviour)s).IsServer) return;
+            if (tr == null || !s.IsServer) return;
             bool still = stride.sqrMagnitude < 1e-6f;
             float far = (tr.position - s.meshContainerServerPosition).sqrMagnitude;
             float turned = Quaternion.Angle(tr.rotation, Quaternion.Euler(s.meshContainerServerRotation));

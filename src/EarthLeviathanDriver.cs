@@ -156,9 +156,9 @@ internal sealed class EarthLeviathanDriver : Driver
         if (!CanMove(e) || Rest(w) > 0f) { return; }
         // Without ship bounds the point is at infinity, so the distance check always passes.
         Vector3 ship = StartOfRound.Instance.shipInnerRoomBounds != null
-            ? StartOfRound.Instance.shipInnerRoomBounds.ClosestPoint(((Component)e).transform.position)
+            ? StartOfRound.Instance.shipInnerRoomBounds.ClosestPoint(e.transform.position)
             : Vector3.positiveInfinity;
-        if (Vector3.Distance(ship, ((Component)e).transform.position) < 9f) { Fail("Too close to the ship"); return; }
+        if (Vector3.Distance(ship, e.transform.position) < 9f) { Fail("Too close to the ship"); return; }
         w.StartEmergeAnimation();
         // The game's emerge can decline; still not emerging after the call is read as no room.
         if (!w.inEmergingState) { Fail("No room here"); return; }
@@ -246,7 +246,7 @@ internal sealed class EarthLeviathanDriver : Driver
     private static void Chase(SandWormAI w)
     {
         // Nearest player at any range, else the local player; the target can still stay null.
-        if (w.targetPlayer == null) { w.targetPlayer = Driver.NearestPlayer(((Component)w).transform.position, float.MaxValue) ?? Game.Local; }
+        if (w.targetPlayer == null) { w.targetPlayer = Driver.NearestPlayer(w.transform.position, float.MaxValue) ?? Game.Local; }
         w.chaseTimer = 0f;
         // The switch to chase is made only when there is a target.
         if (w.currentBehaviourStateIndex != 1 && w.targetPlayer != null) { w.SwitchToBehaviourState(1); }

@@ -190,7 +190,7 @@ internal sealed class EyelessDogDriver : Driver
         // Suspicion drops to 2 with a 2 s AI timer, and only chase state 2 steps down to 1.
         d.suspicionLevel = 2;
         d.AITimer = 2f;
-        if (((EnemyAI)d).currentBehaviourStateIndex == 2) { ((EnemyAI)d).SwitchToBehaviourState(1); }
+        if (d.currentBehaviourStateIndex == 2) { d.SwitchToBehaviourState(1); }
     }
 
     internal override void Tick(EnemyAI e, bool moving, bool sprinting)

@@ -232,10 +232,9 @@ namespace ControlCompanyReloaded
             {
                 return false;
             }
-            NavMeshHit hit = new NavMeshHit();
             // Snaps to the navmesh within 10 m, and GotNavMeshPositionResult then reports whether
             // a position was found.
-            Vector3 on = rounds.GetNavMeshPosition(point, hit, 10, -353);
+            Vector3 on = rounds.GetNavMeshPosition(point, default(NavMeshHit), 10, -353);
             if (!rounds.GotNavMeshPositionResult)
             {
                 return false;

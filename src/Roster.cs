@@ -93,7 +93,7 @@ namespace ControlCompanyReloaded {
         /// <summary>Why an entry cannot be brought now, or null.</summary>
         internal static string WhyNotNow(Entry e) {
             // The desk has no enemy type, so it never has a reason against it.
-            return e.Desk ? (string)null : Drivers.WhyNotSpawnNow(e.Type);
+            return e.Desk ? null : Drivers.WhyNotSpawnNow(e.Type);
         }
 
         internal static string NameOf(EnemyType type) {

@@ -82,40 +82,40 @@ namespace ControlCompanyReloaded
 
         internal override bool CanMove(EnemyAI e)
         {
-            CentipedeAI c = (CentipedeAI)(object)e;
+            CentipedeAI c = (CentipedeAI)e;
             // State 1, a ceiling hold or a held player each stop it from walking.
             return c.currentBehaviourStateIndex != 1 && !c.clingingToCeiling && c.clingingToPlayer == null && base.CanMove(e);
         }
 
         internal override string PrimaryLabel(EnemyAI e)
         {
-            CentipedeAI c = (CentipedeAI)(object)e;
-            return OnCeiling(c) ? "Drop" : (OnFloor(c) ? (c.currentBehaviourStateIndex == 2 ? "Calm down" : "Ready to cling") : (string)null);
+            CentipedeAI c = (CentipedeAI)e;
+            return OnCeiling(c) ? "Drop" : (OnFloor(c) ? (c.currentBehaviourStateIndex == 2 ? "Calm down" : "Ready to cling") : null);
         }
 
         internal override string SecondaryLabel(EnemyAI e)
         {
-            CentipedeAI c = (CentipedeAI)(object)e;
+            CentipedeAI c = (CentipedeAI)e;
             // Null while the drop-off is already playing, since LetGo would do nothing then.
-            if (c.clingingToPlayer != null) return c.inDroppingOffPlayerAnim ? (string)null : "Let go";
+            if (c.clingingToPlayer != null) return c.inDroppingOffPlayerAnim ? null : "Let go";
             if (OnCeiling(c)) return "Climb down";
-            return OnFloor(c) ? "Climb" : (string)null;
+            return OnFloor(c) ? "Climb" : null;
         }
 
         internal override string Status(EnemyAI e)
         {
-            CentipedeAI c = (CentipedeAI)(object)e;
+            CentipedeAI c = (CentipedeAI)e;
             if (c.clingingToPlayer != null) return "On " + c.clingingToPlayer.playerUsername + "'s head";
             if (c.currentBehaviourStateIndex == 1) return c.clingingToCeiling ? "On the ceiling" : "Climbing";
             if (c.clingingToCeiling) return "Falling";
             // For 2.5 s after a refused climb, No ceiling is shown instead of Ready.
-            return Time.time < noCeilingUntil ? "No ceiling" : (c.currentBehaviourStateIndex == 2 ? "Ready" : (string)null);
+            return Time.time < noCeilingUntil ? "No ceiling" : (c.currentBehaviourStateIndex == 2 ? "Ready" : null);
         }
 
         internal override void OnTake(EnemyAI e)
         {
             base.OnTake(e);
-            ((CentipedeAI)(object)e).targetNode = null;
+            ((CentipedeAI)e).targetNode = null;
             // Reset on each take, so no flag or stuck time carries over from an earlier session.
             calmLanding = false;
             readyBelow = false;
@@ -124,11 +124,11 @@ namespace ControlCompanyReloaded
         }
 
         // Handed back with no fall pending.
-        internal override void OnGiveBack(EnemyAI e) { ((CentipedeAI)(object)e).triggeredFall = false; }
+        internal override void OnGiveBack(EnemyAI e) { ((CentipedeAI)e).triggeredFall = false; }
 
         internal override void PrimaryDown(EnemyAI e)
         {
-            CentipedeAI c = (CentipedeAI)(object)e;
+            CentipedeAI c = (CentipedeAI)e;
             // The primary drop always lands in ready mode, since calmLanding is cleared.
             if (OnCeiling(c)) { calmLanding = false; e.SwitchToBehaviourState(2); return; }
             if (!OnFloor(c)) return;
@@ -139,7 +139,7 @@ namespace ControlCompanyReloaded
 
         internal override void SecondaryDown(EnemyAI e)
         {
-            CentipedeAI c = (CentipedeAI)(object)e;
+            CentipedeAI c = (CentipedeAI)e;
             if (c.clingingToPlayer != null) { LetGo(c); return; }
             // The secondary drop lands calm unless it climbed from ready mode. Example: climbed
             // from state 0, so readyBelow is false and calmLanding true, and it is back in state 0
@@ -176,7 +176,7 @@ namespace ControlCompanyReloaded
 
         internal override void Tick(EnemyAI e, bool moving, bool sprinting)
         {
-            CentipedeAI c = (CentipedeAI)(object)e;
+            CentipedeAI c = (CentipedeAI)e;
             // Cleared every frame in state 0 so its own AI has no node to walk toward.
             if (c.currentBehaviourStateIndex == 0) c.targetNode = null;
             if (c.currentBehaviourStateIndex == 2) c.chaseTimer = 0f;
@@ -222,7 +222,7 @@ namespace ControlCompanyReloaded
 
         internal override bool ReadyToRemove(EnemyAI e)
         {
-            CentipedeAI c = (CentipedeAI)(object)e;
+            CentipedeAI c = (CentipedeAI)e;
             if (c.clingingToPlayer == null) return true;
             // Removing over a held player would leave them attached to a despawned flea.
             LetGo(c);

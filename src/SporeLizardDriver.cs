@@ -50,7 +50,7 @@ namespace ControlCompanyReloaded
         // It stands still while a stomp or a puff is going on.
         internal override bool CanMove(EnemyAI e)
         {
-            PufferAI p = (PufferAI)(object)e;
+            PufferAI p = (PufferAI)e;
             return !p.inPuffingAnimation && !p.inStompingAnimation && base.CanMove(e);
         }
 
@@ -122,13 +122,13 @@ namespace ControlCompanyReloaded
         {
             // 1 is the stomp. Any other value, which here is only 2, sends the tail shake used for
             // the spore puff.
-            if (which == 1) ((PufferAI)(object)e).StompServerRpc();
-            else ((PufferAI)(object)e).ShakeTailServerRpc();
+            if (which == 1) ((PufferAI)e).StompServerRpc();
+            else ((PufferAI)e).ShakeTailServerRpc();
         }
 
         internal override void Tick(EnemyAI e, bool moving, bool sprinting)
         {
-            PufferAI p = (PufferAI)(object)e;
+            PufferAI p = (PufferAI)e;
 
             // Let the alert pose show, then do the attack it was woken for.
             if (pending != 0)

@@ -41,15 +41,15 @@ namespace ControlCompanyReloaded
         internal override bool CanMove(EnemyAI e) { return e.currentBehaviourStateIndex != 1 && base.CanMove(e); }
 
         // It does not turn while it lunges out of the cloak.
-        internal override bool CanTurn(EnemyAI e) { return CanMove(e) && ((StingrayAI)(object)e).exitCloakLunge <= 0f; }
+        internal override bool CanTurn(EnemyAI e) { return CanMove(e) && ((StingrayAI)e).exitCloakLunge <= 0f; }
         internal override float Speed(EnemyAI e, bool sprint)
         {
-            return Fleeing((StingrayAI)(object)e) ? (sprint ? FleeFast : FleeNormal) : (sprint ? Run : Walk);
+            return Fleeing((StingrayAI)e) ? (sprint ? FleeFast : FleeNormal) : (sprint ? Run : Walk);
         }
 
         internal override bool Dash(EnemyAI e, out Vector3 dir, out float speed)
         {
-            StingrayAI s = (StingrayAI)(object)e;
+            StingrayAI s = (StingrayAI)e;
             dir = e.transform.forward;
             speed = s.exitCloakLunge;
             // The dash speed is exitCloakLunge itself, along the current facing. It only dashes in
@@ -66,20 +66,20 @@ namespace ControlCompanyReloaded
         /// <summary>
         /// Null whenever it is not cloaked, since Ambush only works from state 1.
         /// </summary>
-        internal override string PrimaryLabel(EnemyAI e) { return e.currentBehaviourStateIndex == 1 ? "Ambush" : (string)null; }
-        internal override string SecondaryLabel(EnemyAI e) { return CanCloak((StingrayAI)(object)e) ? "Cloak" : (string)null; }
+        internal override string PrimaryLabel(EnemyAI e) { return e.currentBehaviourStateIndex == 1 ? "Ambush" : null; }
+        internal override string SecondaryLabel(EnemyAI e) { return CanCloak((StingrayAI)e) ? "Cloak" : null; }
 
         internal override string Status(EnemyAI e)
         {
-            StingrayAI s = (StingrayAI)(object)e;
+            StingrayAI s = (StingrayAI)e;
             if (e.currentBehaviourStateIndex == 1) return "Cloaked";
-            return Fleeing(s) ? "Fleeing" : (string)null;
+            return Fleeing(s) ? "Fleeing" : null;
         }
 
         internal override void OnTake(EnemyAI e)
         {
             base.OnTake(e);
-            StingrayAI s = (StingrayAI)(object)e;
+            StingrayAI s = (StingrayAI)e;
             // Cleared on take so it does not head for a hiding spot or player chosen before
             // control began.
             s.hidingSpot.gotHidingSpot = false;
@@ -99,7 +99,7 @@ namespace ControlCompanyReloaded
 
         internal override void SecondaryDown(EnemyAI e)
         {
-            StingrayAI s = (StingrayAI)(object)e;
+            StingrayAI s = (StingrayAI)e;
             if (!CanCloak(s)) return;
             // Its position is sent to clients just before it switches into the cloak, where it
             // then stays put.
@@ -111,7 +111,7 @@ namespace ControlCompanyReloaded
         // at zero so it stays cloaked.
         internal override void Tick(EnemyAI e, bool moving, bool sprinting)
         {
-            StingrayAI s = (StingrayAI)(object)e;
+            StingrayAI s = (StingrayAI)e;
             s.hidingSpot.gotHidingSpot = false;
             s.choseTemporaryHidingSpot = false;
             e.targetPlayer = null;

@@ -51,7 +51,7 @@ namespace ControlCompanyReloaded
         // The key says which of the two it will do.
         internal override string PrimaryLabel(EnemyAI e)
         {
-            return BodyInReach((CrawlerAI)(object)e) != null ? "Eat body" : "Roar";
+            return BodyInReach((CrawlerAI)e) != null ? "Eat body" : "Roar";
         }
 
         internal override string SecondaryLabel(EnemyAI e) { return "Hold: charge"; }
@@ -65,7 +65,7 @@ namespace ControlCompanyReloaded
 
         internal override void PrimaryDown(EnemyAI e)
         {
-            CrawlerAI c = (CrawlerAI)(object)e;
+            CrawlerAI c = (CrawlerAI)e;
             PlayerControllerB body = BodyInReach(c);
             // Refused when an eat is already running, another special animation plays or it is
             // stunned. Those cases fall through to the roar instead.
@@ -103,7 +103,7 @@ namespace ControlCompanyReloaded
             // Switched back each frame in case the game changed its state while the key is still
             // held.
             if (e.currentBehaviourStateIndex != 1) e.SwitchToBehaviourState(1);
-            CrawlerAI c = (CrawlerAI)(object)e;
+            CrawlerAI c = (CrawlerAI)e;
             c.noticePlayerTimer = 0f;
             c.lostPlayerInChase = false;
         }
@@ -129,7 +129,7 @@ namespace ControlCompanyReloaded
         internal override void OnGiveBack(EnemyAI e)
         {
             charging = false;
-            CrawlerAI c = (CrawlerAI)(object)e;
+            CrawlerAI c = (CrawlerAI)e;
             // A dead or eating Thumper is handed back as it is.
             if (e.isEnemyDead || c.eatPlayerBodyCoroutine != null) return;
             // From state 0 the chase fields are set before switching. From state 1 they are left
@@ -151,7 +151,7 @@ namespace ControlCompanyReloaded
         // An eat in progress is stopped first and the body is dropped.
         internal override void BeforeRemove(EnemyAI e)
         {
-            CrawlerAI c = (CrawlerAI)(object)e;
+            CrawlerAI c = (CrawlerAI)e;
             if (c.eatPlayerBodyCoroutine == null) return;
             // The coroutine is stopped before the body is dropped, so it cannot act on the body
             // afterwards.

@@ -45,7 +45,7 @@ namespace ControlCompanyReloaded
 
         internal override bool CanMove(EnemyAI e)
         {
-            FlowerSnakeEnemy s = (FlowerSnakeEnemy)(object)e;
+            FlowerSnakeEnemy s = (FlowerSnakeEnemy)e;
             return !s.leaping && !s.fallingFromLeap && s.clingingToPlayer == null && base.CanMove(e);
         }
 
@@ -53,24 +53,24 @@ namespace ControlCompanyReloaded
 
         internal override string PrimaryLabel(EnemyAI e)
         {
-            return ((FlowerSnakeEnemy)(object)e).clingingToPlayer != null ? "Let go" : (CanMove(e) ? "Leap" : (string)null);
+            return ((FlowerSnakeEnemy)e).clingingToPlayer != null ? "Let go" : (CanMove(e) ? "Leap" : null);
         }
 
         internal override string SecondaryLabel(EnemyAI e)
         {
-            FlowerSnakeEnemy s = (FlowerSnakeEnemy)(object)e;
+            FlowerSnakeEnemy s = (FlowerSnakeEnemy)e;
             // Example: with two snakes on the player the label reads Fly up, with one it reads
             // Flap. Either way SecondaryDown performs the same flap on the lead.
             if (s.clingingToPlayer != null) return lifting ? "Stop flapping" : (s.clingingToPlayer.enemiesOnPerson >= 2 ? "Fly up" : "Flap");
-            return s.leaping || s.fallingFromLeap ? (string)null : (flying ? "Land" : "Fly");
+            return s.leaping || s.fallingFromLeap ? null : (flying ? "Land" : "Fly");
         }
 
         internal override string InteractLabel(EnemyAI e) { return "Chuckle"; }
 
         internal override string Status(EnemyAI e)
         {
-            FlowerSnakeEnemy s = (FlowerSnakeEnemy)(object)e;
-            return s.clingingToPlayer != null ? "Clinging to " + s.clingingToPlayer.playerUsername : (string)null;
+            FlowerSnakeEnemy s = (FlowerSnakeEnemy)e;
+            return s.clingingToPlayer != null ? "Clinging to " + s.clingingToPlayer.playerUsername : null;
         }
 
         internal override void OnTake(EnemyAI e)
@@ -83,7 +83,7 @@ namespace ControlCompanyReloaded
         // Lets go of a player, or leaps the way the player looks.
         internal override void PrimaryDown(EnemyAI e)
         {
-            FlowerSnakeEnemy s = (FlowerSnakeEnemy)(object)e;
+            FlowerSnakeEnemy s = (FlowerSnakeEnemy)e;
             if (s.clingingToPlayer != null) { LetGo(s); return; }
             // A leaving snake cannot leap, and a leap also cancels flight.
             if (!CanMove(e) || s.daytimeEnemyLeaving || !Ready(ref nextLeap, 0.6f)) return;
@@ -98,7 +98,7 @@ namespace ControlCompanyReloaded
 
         internal override void SecondaryDown(EnemyAI e)
         {
-            FlowerSnakeEnemy s = (FlowerSnakeEnemy)(object)e;
+            FlowerSnakeEnemy s = (FlowerSnakeEnemy)e;
             if (!Ready(ref nextFlap, 0.4f)) return;
             if (s.clingingToPlayer != null)
             {
@@ -123,7 +123,7 @@ namespace ControlCompanyReloaded
 
         internal override void Interact(EnemyAI e)
         {
-            if (Ready(ref nextChuckle, 1.5f)) ((FlowerSnakeEnemy)(object)e).MakeChuckleClientRpc();
+            if (Ready(ref nextChuckle, 1.5f)) ((FlowerSnakeEnemy)e).MakeChuckleClientRpc();
         }
 
         private static void Flap(FlowerSnakeEnemy s, bool on)
@@ -166,7 +166,7 @@ namespace ControlCompanyReloaded
 
         internal override void Tick(EnemyAI e, bool moving, bool sprinting)
         {
-            FlowerSnakeEnemy s = (FlowerSnakeEnemy)(object)e;
+            FlowerSnakeEnemy s = (FlowerSnakeEnemy)e;
 
             // A snake clinging to a player stops any leap and does not fly.
             if (s.clingingToPlayer != null && s.leaping) s.StopLeapOnLocalClient(false, default(Vector3));
@@ -199,10 +199,10 @@ namespace ControlCompanyReloaded
         }
 
         // Not removed mid leap, and a held player is let go of first.
-        internal override bool ReadyToRemove(EnemyAI e) { return !((FlowerSnakeEnemy)(object)e).leaping; }
+        internal override bool ReadyToRemove(EnemyAI e) { return !((FlowerSnakeEnemy)e).leaping; }
         internal override void BeforeRemove(EnemyAI e)
         {
-            FlowerSnakeEnemy s = (FlowerSnakeEnemy)(object)e;
+            FlowerSnakeEnemy s = (FlowerSnakeEnemy)e;
             // Settle comes before LetGo. StopLift only turns the flap off while the lead still
             // clings, which matters when the driven snake is the lead.
             Settle(s);
@@ -212,6 +212,6 @@ namespace ControlCompanyReloaded
         /// <summary>
         /// A clinging snake stays on its player when handed back. Only the lift and flight end.
         /// </summary>
-        internal override void OnGiveBack(EnemyAI e) { Settle((FlowerSnakeEnemy)(object)e); }
+        internal override void OnGiveBack(EnemyAI e) { Settle((FlowerSnakeEnemy)e); }
     }
 }
