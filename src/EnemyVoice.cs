@@ -213,7 +213,7 @@ namespace ControlCompanyReloaded
             mic.Clear();
             // A new encoder for every line.
             encoder = makeEncoder.Invoke(null, null);
-            startLine.Invoke(st, new object[] { 1440000 });
+            startLine.Invoke(st, new object[] { Rate * MaxSeconds });
             stream = st;
             talkingAs = e;
             sent = 0;
@@ -354,7 +354,7 @@ namespace ControlCompanyReloaded
         // count, read off the format that comes with every buffer; it is mixed to mono and
         // resampled to the 48 kHz the encoder counts in.
         static readonly EnemyVoice mic = new EnemyVoice();
-        static readonly float[] frame = new float[960];
+        static readonly float[] frame = new float[Frame];
         /// <summary>
         /// 96000 samples, two seconds at 48 kHz. Once full, each new sample overwrites the oldest.
         /// </summary>
@@ -405,7 +405,7 @@ namespace ControlCompanyReloaded
                 if (rate == Rate) { for (int i = 0; i < frames; i++) Push(mono[i]); return; }
                 // Linear interpolation: it sits at a continuous position across buffers, so
                 // nothing is dropped or doubled at the seams.
-                double step = rate / 48000.0;
+                double step = rate / (double)Rate;
                 while (resampleAt <= frames - 1)
                 {
                     int i = (int)Math.Floor(resampleAt);
@@ -452,7 +452,7 @@ namespace ControlCompanyReloaded
         /// <summary>
         /// A frame of zeros for padding short lines.
         /// </summary>
-        static readonly float[] silence = new float[960];
+        static readonly float[] silence = new float[Frame];
         static readonly byte[] encoded = new byte[1275];
         static readonly object[] encodeArgs = new object[6];
     }

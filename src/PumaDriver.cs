@@ -575,7 +575,7 @@ internal sealed class PumaDriver : Driver
             if (sprinting && moving) runUntil = Time.time + RunHold;
             // No running within 0.5 s of timeAtLastDrop, so the puma stays in the stalk for a
             // moment after a drop.
-            bool running = Time.time < runUntil && Time.realtimeSinceStartup - p.timeAtLastDrop > 0.5f;
+            bool running = Time.time < runUntil && Time.realtimeSinceStartup - p.timeAtLastDrop > LandingTime;
             int want = running ? (int)State.Running : (int)State.Stalking;
             // Waits for gaitAt, so a switch isn't repeated every frame while the game hasn't
             // caught up.

@@ -394,9 +394,9 @@ namespace ControlCompanyReloaded
                 {
                     lines.Clear();
                     gapNext = 0f;
-                    Line(Name, 28);
-                    Group(18f);
-                    Line(Panel.Warn(message), 24);
+                    Line(Name, Panel.TitleSize);
+                    Group(Panel.GroupGap);
+                    Line(Panel.Warn(message), Panel.TextSize);
                     Panel.Show(lines);
                 }
                 else
@@ -1087,7 +1087,7 @@ namespace ControlCompanyReloaded
             float yaw = away.sqrMagnitude > 0.25f ? Quaternion.LookRotation(away).eulerAngles.y : rig.Yaw;
             // A fixed camera at that yaw; the look input still turns it in DeskFrame through
             // rig.Look.
-            rig.BecomeFixed(yaw, 1.5f, 5f);
+            rig.BecomeFixed(yaw, CompanyDesk.CamHeight, CompanyDesk.CamDistance);
             Mode = Mode.Desk;
 
             // Buttons aren't carried over, and the ghost's crosshair and entrance are cleared for
@@ -2182,19 +2182,19 @@ namespace ControlCompanyReloaded
         /// </summary>
         private float gapNext;
 
-        private void Group(float gap = 18f)
+        private void Group(float gap = Panel.GroupGap)
         {
             gapNext = gap;
         }
 
-        private void Line(string text, int size = 24)
+        private void Line(string text, int size = Panel.TextSize)
         {
             // The very first line never gets a gap, whatever Group asked for.
             lines.Add(new PanelLine(text, size, lines.Count > 0 ? gapNext : 0f));
             gapNext = 0f;
         }
 
-        private void Row(string label, string key, int size = 24)
+        private void Row(string label, string key, int size = Panel.TextSize)
         {
             // A null or empty label draws nothing, so rows whose text is null can be passed in and
             // are left out.
@@ -2229,19 +2229,19 @@ namespace ControlCompanyReloaded
         // body's health when it is hurt).
         private void Top()
         {
-            Line(Name, 28);
+            Line(Name, Panel.TitleSize);
             if (Cheats)
             {
-                Line(Panel.Warn("Cheats"), 20);
+                Line(Panel.Warn("Cheats"), Panel.SmallSize);
             }
             if (Mode != Mode.Body && Voice.OpenMic)
             {
-                Line(Panel.Warn("Mic open"), 20);
+                Line(Panel.Warn("Mic open"), Panel.SmallSize);
             }
             // Shown only away from the body, while it lives, when its health is below 100.
             if (Mode != Mode.Body && !local.isPlayerDead && local.health < 100)
             {
-                Line(Panel.Warn("Body " + local.health + " HP"), 20);
+                Line(Panel.Warn("Body " + local.health + " HP"), Panel.SmallSize);
             }
         }
 
@@ -2269,7 +2269,7 @@ namespace ControlCompanyReloaded
             // With no list keys found none is shown, as there is no key to spawn it with.
             int onPage = Math.Min(Keys.Slots.Count, Math.Max(0, Roster.Entries.Count - first));
             // Type shrinks to 20 when more than 18 rows would show.
-            int listSize = onPage > 18 ? 20 : 24;
+            int listSize = onPage > 18 ? Panel.SmallSize : Panel.TextSize;
             for (int i = 0; i < onPage; i++)
             {
                 var entry = Roster.Entries[first + i];
@@ -2290,7 +2290,7 @@ namespace ControlCompanyReloaded
             }
             if (pages > 1)
             {
-                Line(Panel.Dim((page + 1) + "/" + pages + "  scroll"), 20);
+                Line(Panel.Dim((page + 1) + "/" + pages + "  scroll"), Panel.SmallSize);
             }
 
             // What's in the crosshair, and the entrance within reach.
@@ -2339,7 +2339,7 @@ namespace ControlCompanyReloaded
             string label = p.OnAI ? null : Ask(driver, () => driver.Status(enemy));
             if (!string.IsNullOrEmpty(label))
             {
-                Line(Panel.Dim(label), 20);
+                Line(Panel.Dim(label), Panel.SmallSize);
             }
             if (p.OnAI)
             {
@@ -2386,7 +2386,7 @@ namespace ControlCompanyReloaded
             string label = CompanyDesk.Status(desk);
             if (label != null)
             {
-                Line(Panel.Dim(label), 20);
+                Line(Panel.Dim(label), Panel.SmallSize);
             }
             if (CompanyDesk.OnTemper)
             {
@@ -2414,17 +2414,17 @@ namespace ControlCompanyReloaded
         private void AwayRows(Possession p)
         {
             // A smaller gap than the default 18 keeps these rows close to the ones above.
-            Group(10f);
+            Group(Panel.SmallGroupGap);
             string talking = Voice.TalkLabel;
             if (talking != null)
             {
-                Row(talking, Keys.GameLabel("VoiceButton"), 20);
+                Row(talking, Keys.GameLabel("VoiceButton"), Panel.SmallSize);
             }
             if (p != null)
             {
                 // Only when an enemy is driven; the row's label comes from EnemyVoice for that
                 // possession.
-                Row(EnemyVoice.Label(p), Keys.TalkAsEnemy.Label, 20);
+                Row(EnemyVoice.Label(p), Keys.TalkAsEnemy.Label, Panel.SmallSize);
             }
             // The hearing and body-walk rows follow the same BodyWalk.Can test as the keys in
             // AwayFrame. Each turns into a warning while it is on.
@@ -2432,8 +2432,8 @@ namespace ControlCompanyReloaded
             {
                 return;
             }
-            Row(Hearing.On ? Panel.Warn("Hear body") : "Hear body", Keys.HearBody.Label, 20);
-            Row(BodyWalk.On ? Panel.Warn("Body on arrows") : "Body on arrows", Keys.WalkBody.Label, 20);
+            Row(Hearing.On ? Panel.Warn("Hear body") : "Hear body", Keys.HearBody.Label, Panel.SmallSize);
+            Row(BodyWalk.On ? Panel.Warn("Body on arrows") : "Body on arrows", Keys.WalkBody.Label, Panel.SmallSize);
         }
     }
 }
