@@ -114,19 +114,19 @@ namespace ControlCompanyReloaded
             if (hawk.doingKillAnimation || !CanMove(e) || !Ready(ref nextStrike, 1.2f)) return;
             // The player in front of the hawk; with nobody in reach the strike animation still plays on a stand-in,
             // but only on an uncontrolled one, since it is the death animation of the player it is played on.
-            GameNetcodeStuff.PlayerControllerB success = Driver.InFront(e, 2.5f, 60f);
-            GameNetcodeStuff.PlayerControllerB body = success != null ? success : StandIn();
-            if (body == null || success == null && body.isPlayerControlled) return;
-            hawk.StabPlayerDeathAnimServerRpc(Driver.Id(body));
-            if (success == null) { Check.Ok(Part, "strike on the player's key, nobody in reach"); return; }
+            GameNetcodeStuff.PlayerControllerB victim = Driver.InFront(e, 2.5f, 60f);
+            GameNetcodeStuff.PlayerControllerB target = victim != null ? victim : StandIn();
+            if (target == null || victim == null && target.isPlayerControlled) return;
+            hawk.StabPlayerDeathAnimServerRpc(Driver.Id(target));
+            if (victim == null) { Check.Ok(Part, "strike on the player's key, nobody in reach"); return; }
             var local = Game.Local;
-            Vector3 direction = success.transform.position - e.transform.position;
+            Vector3 direction = victim.transform.position - e.transform.position;
             direction.y = 0f;
             // The push direction is flattened. Below 0.1 m of horizontal offset (sqrMagnitude
             // 0.01) the hawk's forward is used, so a zero vector is never normalised. The attacker
             // id falls back to 0 when there is no local player.
-            success.DamagePlayerFromOtherClientServerRpc(StrikeDamage, direction.sqrMagnitude > 0.01f ? direction.normalized : e.transform.forward, local != null ? Driver.Id(local) : 0);
-            Check.Ok(Part, "strike on the player's key hit " + success.playerUsername);
+            victim.DamagePlayerFromOtherClientServerRpc(StrikeDamage, direction.sqrMagnitude > 0.01f ? direction.normalized : e.transform.forward, local != null ? Driver.Id(local) : 0);
+            Check.Ok(Part, "strike on the player's key hit " + victim.playerUsername);
         }
 
         /// <summary>A living player for a strike with nobody in reach: an uncontrolled one first, then the local player, then any controlled one.</summary>
@@ -154,8 +154,8 @@ namespace ControlCompanyReloaded
                 hawk.DropHeldItemAndSync(true);
                 return;
             }
-            GrabbableObject body = Scrap(hawk);
-            if (body != null && body.NetworkObject != null) hawk.GrabItemAndSync(body.NetworkObject);
+            GrabbableObject scrap = Scrap(hawk);
+            if (scrap != null && scrap.NetworkObject != null) hawk.GrabItemAndSync(scrap.NetworkObject);
         }
 
         internal override void Interact(EnemyAI e)
@@ -172,12 +172,12 @@ namespace ControlCompanyReloaded
             // includes trigger colliders. Distances are measured from the hawk's own position.
             foreach (Collider c in Physics.OverlapSphere(b.transform.position + Vector3.up * 0.5f, 1.5f, PropsMask, QueryTriggerInteraction.Collide))
             {
-                GrabbableObject body = c.GetComponent<GrabbableObject>();
+                GrabbableObject scrap = c.GetComponent<GrabbableObject>();
                 // Skips items that are held, pocketed, deactivated, held by an enemy or not
                 // grabbable by enemies.
-                if (body == null || body.isHeld || body.isPocketed || body.deactivated || !body.grabbableToEnemies || body.isHeldByEnemy) continue;
-                float d = Vector3.Distance(body.transform.position, b.transform.position);
-                if (d < best) { best = d; result = body; }
+                if (scrap == null || scrap.isHeld || scrap.isPocketed || scrap.deactivated || !scrap.grabbableToEnemies || scrap.isHeldByEnemy) continue;
+                float d = Vector3.Distance(scrap.transform.position, b.transform.position);
+                if (d < best) { best = d; result = scrap; }
             }
             return result;
         }

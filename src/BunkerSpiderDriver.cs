@@ -165,12 +165,12 @@ namespace ControlCompanyReloaded
 
             // The stride target is this frame's step from where the mesh was to its placement, and
             // zero after a jump.
-            Vector3 tg = beyond ? Vector3.zero : place - behind;
+            Vector3 target = beyond ? Vector3.zero : place - behind;
             // Gaps shorter than 0.3·dt, i.e. a catch-up slower than 0.3 m/s, count as standing
             // still.
-            if (tg.sqrMagnitude < 0.09f * dt * dt) tg = Vector3.zero;
+            if (target.sqrMagnitude < 0.09f * dt * dt) target = Vector3.zero;
             // Lerping a quarter of the way each frame smooths the velocity fed to the animation.
-            stride = Vector3.Lerp(stride, tg, 0.25f);
+            stride = Vector3.Lerp(stride, target, 0.25f);
             s.averageVelocity = stride;
 
             // A web counts as laid once the trap count goes above the count stored by Web.

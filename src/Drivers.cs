@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace ControlCompanyReloaded
 {
-    /// EnemyDrivers: one [Driver] per kind of enemy, the [GenericDriver] for everything without its own.
+    /// One [Driver] per kind of enemy, the [GenericDriver] for everything without its own.
     internal static class Drivers
     {
         internal const string Part = "Enemies";

@@ -43,7 +43,7 @@ internal sealed class EarthLeviathanDriver : Driver
     /// Layer-0 state hash caught while bursting but not yet out; PlayedThrough needs it non-zero
     /// and different from the current state.
     /// </summary>
-    private int restState;
+    private int burstState;
 
     /// <summary>
     /// outAt is when the animal was first seen out, hitAt when it landed; -1 means not yet.
@@ -175,32 +175,32 @@ internal sealed class EarthLeviathanDriver : Driver
     internal override void Tick(EnemyAI e, bool moving, bool sprinting)
     {
         SandWormAI w = (SandWormAI)e;
-        bool out_ = Out(w);
+        bool isOut = Out(w);
         // Outside rumble or emerge, any state but 0 is pulled back to it on every pass.
-        if (rumbling || out_) { Chase(w); }
+        if (rumbling || isOut) { Chase(w); }
         else if (e.currentBehaviourStateIndex != 0) { Calm(w); }
-        if (rumbling && !out_ && !saidRumble && e.creatureSFX != null && e.creatureSFX.isPlaying)
+        if (rumbling && !isOut && !saidRumble && e.creatureSFX != null && e.creatureSFX.isPlaying)
         {
             saidRumble = true;
             Check.Ok(Part, "rumbling: the chase state holds and its sound plays");
         }
         // Once underground, outAt is cleared so the next emerge starts its own landing timer.
-        if (!out_) { outAt = -1f; return; }
-        if (outAt < 0f) { outAt = Time.time; hitAt = -1f; restState = 0; }
+        if (!isOut) { outAt = -1f; return; }
+        if (outAt < 0f) { outAt = Time.time; hitAt = -1f; burstState = 0; }
 
         if (hitAt < 0f)
         {
             // Caught once, before emerged, while the animator is readable.
-            if (restState == 0 && !w.emerged) { restState = StateOf(w.creatureAnimator); }
-            bool say = Time.time - outAt > LandTimeout;
+            if (burstState == 0 && !w.emerged) { burstState = StateOf(w.creatureAnimator); }
+            bool timedOut = Time.time - outAt > LandTimeout;
             // With outAt = 50 it waits for the landing event until 65; after that, being emerged
             // is enough.
-            if (!w.emerged || (!w.hitGroundInAnimation && !say)) { return; }
+            if (!w.emerged || (!w.hitGroundInAnimation && !timedOut)) { return; }
             hitAt = Time.time;
             // The latch counts from landing and replaces whatever animal held it before.
             resting = w;
             restUntil = hitAt + RestTime;
-            if (say) { Check.Info(Part, "no landing " + LandTimeout + " s after bursting out (the animation event didn't come): taken as landed"); }
+            if (timedOut) { Check.Info(Part, "no landing " + LandTimeout + " s after bursting out (the animation event didn't come): taken as landed"); }
         }
         float since = Time.time - hitAt;
         // With hitAt = 100 it stays out until 102, goes between 102 and 104 only if PlayedThrough,
@@ -233,7 +233,7 @@ internal sealed class EarthLeviathanDriver : Driver
         int state = StateOf(a);
         // Over once the state has moved off the captured one and run a full length (normalizedTime
         // 1); with no captured state it is never over and MaxTail decides.
-        return restState != 0 && state != 0 && state != restState && a.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f;
+        return burstState != 0 && state != 0 && state != burstState && a.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f;
     }
 
     internal override bool ReadyToRemove(EnemyAI e)

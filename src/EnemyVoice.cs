@@ -230,7 +230,7 @@ namespace ControlCompanyReloaded
         /// </summary>
         static void Pump()
         {
-            if (!mic.saidFormat && mic.format_ != null) { mic.saidFormat = true; Check.Info(Part, "microphone: " + mic.format_); }
+            if (!mic.saidFormat && mic.firstFormat != null) { mic.saidFormat = true; Check.Info(Part, "microphone: " + mic.firstFormat); }
             while (sent < MaxPackets && mic.Take(frame)) Send(frame);
             // Reported once, at the 50th packet.
             if (!saidLine && sent >= StartPackets)
@@ -378,7 +378,7 @@ namespace ControlCompanyReloaded
         /// first.
         /// </summary>
         float lastIn;
-        volatile string format_;
+        volatile string firstFormat;
         bool saidFormat;
         readonly object gate = new object();
         public void ReceiveMicrophoneData(ArraySegment<float> buffer, WaveFormat format)
@@ -393,7 +393,7 @@ namespace ControlCompanyReloaded
             lock (gate)
             {
                 // Only the first format seen is recorded for the log.
-                if (format_ == null) format_ = rate + " Hz, " + channels + " channel(s)";
+                if (firstFormat == null) firstFormat = rate + " Hz, " + channels + " channel(s)";
                 if (mono.Length < frames) mono = new float[frames];
                 for (int i = 0; i < frames; i++)
                 {

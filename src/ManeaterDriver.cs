@@ -447,9 +447,9 @@ namespace ControlCompanyReloaded
             float since = Time.time - attackAt;
             if (!sawScream && since > ScreamStart)
             {
-                StartOfRound now = StartOfRound.Instance;
+                StartOfRound round = StartOfRound.Instance;
                 Check.Problem(Part, "no scream " + N(ScreamStart) + " s after the attack key: the game's attack state isn't running (living players "
-                    + (now != null ? now.livingPlayers.ToString() : "?") + ", stunned " + (e.stunNormalizedTimer > 0f) + ", stand-in target " + (me != null) + "); back to roaming");
+                    + (round != null ? round.livingPlayers.ToString() : "?") + ", stunned " + (e.stunNormalizedTimer > 0f) + ", stand-in target " + (me != null) + "); back to roaming");
                 EndAttack(e, c);
             }
             else if (since > AttackLimit)

@@ -152,8 +152,8 @@ namespace ControlCompanyReloaded
             m.StopAllCoroutines();
             m.daytimeEnemyLeaving = false;
             // an animator already playing its leaving is reset to its plain state.
-            bool wasArriving = m.bodyAnimator != null && m.bodyAnimator.GetBool("Leaving");
-            if (wasArriving)
+            bool wasLeaving = m.bodyAnimator != null && m.bodyAnimator.GetBool("Leaving");
+            if (wasLeaving)
             {
                 m.bodyAnimator.Rebind();
                 m.bodyAnimator.ResetTrigger("Leave");
@@ -163,7 +163,7 @@ namespace ControlCompanyReloaded
             }
             // the next state switch is taken as a change.
             m.behaviourStateLastFrame = -1;
-            Check.Info(Part, "it was already leaving for the day" + (wasArriving ? " (flying off)" : string.Empty) + ": stopped");
+            Check.Info(Part, "it was already leaving for the day" + (wasLeaving ? " (flying off)" : string.Empty) + ": stopped");
         }
 
         internal override void OnGiveBack(EnemyAI e) { SayPeak(); }

@@ -191,8 +191,8 @@ namespace ControlCompanyReloaded
             {
                 // For example, i=2 on the 10 m ring samples 10 m along forward rotated 90° about
                 // the vertical.
-                int eight = radius == 0 ? 1 : 8;
-                for (int i = 0; i < eight; i++)
+                int samples = radius == 0 ? 1 : 8;
+                for (int i = 0; i < samples; i++)
                 {
                     Vector3 offset = radius == 0
                         ? Vector3.zero

@@ -132,7 +132,7 @@ namespace ControlCompanyReloaded
                 // Negative y moves the line down from the box's top-right corner.
                 rect.anchoredPosition = new Vector2(0f, -y);
                 // Every line gets the same width, so right-aligned lines share one right edge.
-                rect.sizeDelta = new Vector2(SlotsPerLine, h);
+                rect.sizeDelta = new Vector2(LineWidth, h);
                 y += h;
             }
             for (int i = lines.Count; i < pool.Count; i++)
@@ -158,8 +158,8 @@ namespace ControlCompanyReloaded
         // - - - making it - - -
 
         // wide enough that a long line fits on one row
-        private const float Slots = 1000f;
-        private const float SlotsPerLine = Slots;
+        private const float BoxSize = 1000f;
+        private const float LineWidth = BoxSize;
 
         private static bool Make()
         {
@@ -194,7 +194,7 @@ namespace ControlCompanyReloaded
                 // The box's top-right corner sits 40 reference pixels left of, and 34 below, the
                 // screen's corner.
                 box.anchoredPosition = new Vector2(-40f, -34f);
-                box.sizeDelta = new Vector2(Slots, Slots);
+                box.sizeDelta = new Vector2(BoxSize, BoxSize);
 
                 Check.Ok(Part, "made the panel (font " + font.name + ")");
                 return true;

@@ -120,8 +120,8 @@ namespace ControlCompanyReloaded {
                 if (mine < 0)
                     continue;
                 bool all = true;
-                foreach (string look in solidLayers) {
-                    int theirs = Game.Layer(look);
+                foreach (string solid in solidLayers) {
+                    int theirs = Game.Layer(solid);
                     if (theirs >= 0 && Physics.GetIgnoreLayerCollision(mine, theirs)) {
                         all = false;
                         break;

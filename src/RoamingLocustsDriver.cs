@@ -17,7 +17,7 @@ internal sealed class RoamingLocustsDriver : Driver
     private enum State
     {
         Roaming = 0,
-        Attacking = 1
+        Scattering = 1
     }
 
     internal override Type Target => typeof(DocileLocustBeesAI);
@@ -28,6 +28,6 @@ internal sealed class RoamingLocustsDriver : Driver
     internal override float CamHeight => 2f;
 
     internal override string PrimaryLabel(EnemyAI e) => "Hold: scatter";
-    internal override void PrimaryDown(EnemyAI e) => e.SwitchToBehaviourState((int)State.Attacking);
+    internal override void PrimaryDown(EnemyAI e) => e.SwitchToBehaviourState((int)State.Scattering);
     internal override void PrimaryUp(EnemyAI e) => e.SwitchToBehaviourState((int)State.Roaming);
 }

@@ -125,13 +125,13 @@ namespace ControlCompanyReloaded {
         private static void AddBrought(HashSet<EnemyType> seen) {
             // Loops only over the entries present at the start, so types added here are not
             // scanned in turn. The source entry's Where and OtherMoon carry over.
-            for (int i = Entries.Count, n = 0; n < i; n++) {
-                Entry e = Entries[n];
+            for (int count = Entries.Count, i = 0; i < count; i++) {
+                Entry e = Entries[i];
                 if (e.Type == null || e.Type.enemyPrefab == null)
                     continue;
-                ButlerEnemyAI go = e.Type.enemyPrefab.GetComponentInChildren<ButlerEnemyAI>(true);
-                if (go != null)
-                    AddOne(go.butlerBeesEnemyType, e.Where, seen, e.OtherMoon);
+                ButlerEnemyAI butler = e.Type.enemyPrefab.GetComponentInChildren<ButlerEnemyAI>(true);
+                if (butler != null)
+                    AddOne(butler.butlerBeesEnemyType, e.Where, seen, e.OtherMoon);
             }
         }
 

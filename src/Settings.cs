@@ -11,7 +11,7 @@ namespace ControlCompanyReloaded
 {
     /// <summary>
     /// Every configurable setting of the mod, in one place.
-    /// In this file so everything else reads plainly: Settings.Ghost.Value.
+    /// In this file so everything else reads plainly: Settings.GhostSpeed.Value.
     /// </summary>
     internal static class Settings
     {
