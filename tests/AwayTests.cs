@@ -1,4 +1,4 @@
-// Away from the body (J23, J24, J28-J30): hearing the body, walking it with the arrow keys, the body lock,
+// Away from the body: hearing the body, walking it with the arrow keys, the body lock,
 // the camera and the mic, through the keys a player types in the stand-in host.
 using System.IO;
 using System.Linq;

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-// J32: the Company's desk on Gordion, taken as the list's first entry and driven on its keys.
+// The Company's desk on Gordion, taken as the list's first entry and driven on its keys.
 public class DeskTests
 {
     const string Desk = "[Info   : Control Company Reloaded] Company desk: ";

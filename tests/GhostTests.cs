@@ -1,5 +1,5 @@
-// Ghost mode, the enemy list, spawning, taking over, leaving and driving enemies (JOBS.md J6-J18, J21,
-// J22, J26), typed as a player would; the moons are MoonLoader's (Host outside, Alice outside, Bob inside).
+// Ghost mode, the enemy list, spawning, taking over, leaving and driving enemies, typed as a player would;
+// the moons are MoonLoader's (Host outside, Alice outside, Bob inside).
 using System.IO;
 using System.Linq;
 using BepInEx.Logging;

@@ -16,7 +16,7 @@ public class SessionTests
         lock (ManualLogSource.Lines) return ManualLogSource.Lines.Count(l => l == line);
     }
 
-    // J3: a ghost is sent back when the round ends; outside a round and as a client the ghost key
+    // A ghost is sent back when the round ends; outside a round and as a client the ghost key
     // is refused on the panel and in the log.
     [Fact]
     public void RoundAndHostGating()
@@ -38,7 +38,7 @@ public class SessionTests
         Host.Type("moon Experimentation");
     }
 
-    // J19: the body's rows, then the ghost's; u hides and shows the panel.
+    // The body's rows, then the ghost's; u hides and shows the panel.
     [Fact]
     public void PanelRowsAndToggle()
     {
@@ -59,7 +59,7 @@ public class SessionTests
         Host.Type("escape");
     }
 
-    // J20 and J19's message: home turns cheats on and off, the list grows to every moon's
+    // Home turns cheats on and off, the list grows to every moon's
     // enemies for the side; the message stays 4 s.
     [Fact]
     public void CheatsAndTheirList()
@@ -87,7 +87,7 @@ public class SessionTests
         Host.Run(new[] { "escape", "wait 250" });
     }
 
-    // J27: typing in chat, the terminal, the quick menu and the frame after: the mod's keys do
+    // Typing in chat, the terminal, the quick menu and the frame after: the mod's keys do
     // nothing and the driven hawk lets go of its fight stance and stands still.
     [Fact]
     public void KeysOffWhileTyping()

@@ -36,7 +36,7 @@ public class StartTests
         Assert.Equal(new[] { "[Info   : Control Company Reloaded] Control Company Reloaded 1.0.0 is turned off in its settings (General > Enabled)" }, Host.Log);
     }
 
-    // J1: the file's values are used (terminal keys stay on); out-of-range ones are clamped.
+    // The file's values are used (terminal keys stay on); out-of-range ones are clamped.
     [Fact]
     public void ConfigFileValuesClamped()
     {
@@ -62,7 +62,7 @@ public class StartTests
     static void Fail() => throw new System.InvalidOperationException("test fault");
     static bool SkipBegin() { sessionBegun = true; return false; }
 
-    // J2/J4: a second start with "Lobby marking" and the Eyeless dog's driver failing after their
+    // A second start with "Lobby marking" and the Eyeless dog's driver failing after their
     // patches (Session.Begin skipped, so no second session); then a start without the faults.
     [Fact]
     public void FailingPartsLoseTheirPatches()
