@@ -112,11 +112,10 @@ namespace ControlCompanyReloaded
             // A strike needs no kill animation running, a hawk that can move, and Ready passing
             // for nextStrike with 1.2.
             if (hawk.doingKillAnimation || !CanMove(e) || !Ready(ref nextStrike, 1.2f)) return;
-            // The player in front of the hawk; with nobody in reach the strike animation still plays on a stand-in,
-            // but only on an uncontrolled one, since it is the death animation of the player it is played on.
+            // The player in front of the hawk; with nobody in reach the strike animation still plays on a stand-in.
             GameNetcodeStuff.PlayerControllerB victim = Driver.InFront(e, 2.5f, 60f);
             GameNetcodeStuff.PlayerControllerB target = victim != null ? victim : StandIn();
-            if (target == null || victim == null && target.isPlayerControlled) return;
+            if (target == null) return;
             hawk.StabPlayerDeathAnimServerRpc(Driver.Id(target));
             if (victim == null) { Check.Ok(Part, "strike on the player's key, nobody in reach"); return; }
             var local = Game.Local;
@@ -129,19 +128,15 @@ namespace ControlCompanyReloaded
             Check.Ok(Part, "strike on the player's key hit " + victim.playerUsername);
         }
 
-        /// <summary>A living player for a strike with nobody in reach: an uncontrolled one first, then the local player, then any controlled one.</summary>
+        /// <summary>A living uncontrolled player for a strike with nobody in reach, or null.</summary>
         private static GameNetcodeStuff.PlayerControllerB StandIn()
         {
             GameNetcodeStuff.PlayerControllerB[] players = StartOfRound.Instance.allPlayerScripts;
-            // Three passes in order of preference; each one skips dead players and players with a
-            // dead body.
+            // Dead players and players with a dead body are skipped. A controlled player is never
+            // picked, since the strike animation is the death animation of the player it is played on.
             foreach (var p in players)
                 if (p != null && !p.isPlayerControlled && !p.isPlayerDead && p.deadBody == null)
                 { return p; }
-            GameNetcodeStuff.PlayerControllerB me = Game.Local;
-            if (me != null && me.isPlayerControlled && !me.isPlayerDead && me.deadBody == null) return me;
-            foreach (var p in players)
-                if (p != null && p.isPlayerControlled && !p.isPlayerDead && p.deadBody == null) { return p; }
             return null;
         }
 
